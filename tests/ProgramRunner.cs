@@ -30,7 +30,7 @@ internal static class ProgramRunner
         return Path.Combine(RepositoryRoot(), part, "bin", configuration, exeName);
     }
 
-    public static int Run(string exePath, IDictionary<string, string> environment, out byte[] output, params string[] args)
+    public static Process Start(string exePath, IDictionary<string, string> environment, params string[] args)
     {
         StringBuilder arguments = new StringBuilder("\"" + exePath + "\"");
         foreach (string arg in args)
@@ -47,15 +47,21 @@ internal static class ProgramRunner
                 info.EnvironmentVariables[pair.Key] = pair.Value;
             }
         }
-        using (Process process = Process.Start(info))
+        return Process.Start(info);
+    }
+
+    public static int Run(string exePath, IDictionary<string, string> environment, out byte[] output, params string[] args)
+    {
+        using (Process process = Start(exePath, environment, args))
         using (MemoryStream buffer = new MemoryStream())
         {
-            process.StandardOutput.BaseStream.CopyTo(buffer);
+            System.Threading.Tasks.Task copy = process.StandardOutput.BaseStream.CopyToAsync(buffer);
             if (!process.WaitForExit(120000))
             {
                 process.Kill();
                 throw new TimeoutException(exePath + " did not end");
             }
+            copy.Wait();
             output = buffer.ToArray();
             return process.ExitCode;
         }

@@ -38,11 +38,154 @@ internal sealed class MapiSession
     private List<WelroMex.MapiRecipDesc> recips = new List<WelroMex.MapiRecipDesc>();
     private List<string> files = new List<string>();
 
+    private const int MAPI_LOGON_UI = 0x00000001;
+    private const int MAPI_DIALOG = 0x00000008;
+    private const int MAPI_TO = 1;
+    private const int MAPI_CC = 2;
+    private const int MAPI_BCC = 3;
+
     /// <summary>
     /// Constructs the instance of the MAPI session.
     /// </summary>
     public MapiSession()
     { }
+
+    /// <summary>
+    /// True when Simple MAPI can be loaded and initialized.
+    /// </summary>
+    public bool mm()
+    {
+        try
+        {
+            if (MAPIInitialize(IntPtr.Zero) != 0)
+                return false;
+            MAPIUninitialize();
+            return true;
+        }
+        catch (DllNotFoundException)
+        {
+            return false;
+        }
+        catch (EntryPointNotFoundException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Adds a To recipient.
+    /// </summary>
+    public void aq(string address)
+    {
+        AddRecipient(address, MAPI_TO);
+    }
+
+    /// <summary>
+    /// Adds a Cc recipient.
+    /// </summary>
+    public void ar(string address)
+    {
+        AddRecipient(address, MAPI_CC);
+    }
+
+    /// <summary>
+    /// Adds a Bcc recipient.
+    /// </summary>
+    public void at(string address)
+    {
+        AddRecipient(address, MAPI_BCC);
+    }
+
+    /// <summary>
+    /// Adds an attachment by its full path.
+    /// </summary>
+    public void ml(string path)
+    {
+        files.Add(path);
+    }
+
+    /// <summary>
+    /// Hands the message to the mail program, which shows it in its own window.
+    /// </summary>
+    public int aq(string subject, string text)
+    {
+        return SendMail(subject, text, MAPI_LOGON_UI | MAPI_DIALOG);
+    }
+
+    /// <summary>
+    /// Sends the message through the mail program without showing it.
+    /// </summary>
+    public int ar(string subject, string text)
+    {
+        return SendMail(subject, text, MAPI_LOGON_UI);
+    }
+
+    /// <summary>
+    /// The text of the last MAPI return code.
+    /// </summary>
+    public string mn()
+    {
+        return MapiErrors[lastResult];
+    }
+
+    private void AddRecipient(string address, int recipClass)
+    {
+        WelroMex.MapiRecipDesc recip = new WelroMex.MapiRecipDesc();
+        recip.RecipClass = recipClass;
+        recip.Name = address;
+        recip.Address = "SMTP:" + address;
+        recips.Add(recip);
+    }
+
+    private int SendMail(string subject, string text, int flags)
+    {
+        List<WelroMex.MapiFileDesc> fileDescs = files.ConvertAll(path => new WelroMex.MapiFileDesc { Position = -1, PathName = path });
+        MapiMessage message = new MapiMessage();
+        message.Subject = subject;
+        message.NoteText = text;
+        message.RecipientCount = recips.Count;
+        message.Recipients = AllocArray(recips);
+        message.FileCount = fileDescs.Count;
+        message.Files = AllocArray(fileDescs);
+        try
+        {
+            lastResult = MAPISendMail(IntPtr.Zero, IntPtr.Zero, message, flags, 0);
+        }
+        finally
+        {
+            FreeArray<WelroMex.MapiRecipDesc>(message.Recipients, recips.Count);
+            FreeArray<WelroMex.MapiFileDesc>(message.Files, fileDescs.Count);
+        }
+        return lastResult;
+    }
+
+    /// <summary>
+    /// Lays the structures out one after another in unmanaged memory, as MAPISendMail reads them.
+    /// </summary>
+    private static IntPtr AllocArray<T>(List<T> items)
+    {
+        if (items.Count == 0)
+            return IntPtr.Zero;
+        int size = Marshal.SizeOf(typeof(T));
+        IntPtr block = Marshal.AllocHGlobal(size * items.Count);
+        for (int i = 0; i < items.Count; i++)
+        {
+            Marshal.StructureToPtr(items[i], new IntPtr(block.ToInt64() + i * size), false);
+        }
+        return block;
+    }
+
+    private static void FreeArray<T>(IntPtr block, int count)
+    {
+        if (block == IntPtr.Zero)
+            return;
+        int size = Marshal.SizeOf(typeof(T));
+        for (int i = 0; i < count; i++)
+        {
+            Marshal.DestroyStructure(new IntPtr(block.ToInt64() + i * size), typeof(T));
+        }
+        Marshal.FreeHGlobal(block);
+    }
 
     #region "Message"
 

@@ -159,11 +159,11 @@ internal static class Program
                     if (ArchiveState == ArchiveStatus.send)
                     {
                         IsBusy = true;
-                        UploadArchives();
                         // Send() completes asynchronously, and OnWorkerCompleted clears IsBusy.
-                        // The loop keeps the message pump running until then. If UploadArchives
-                        // fails before sending, IsBusy stays true.
-                        PumpMessagesWhileBusy();
+                        // The loop keeps the message pump running until then; it runs only when
+                        // the send started, since nothing clears IsBusy otherwise.
+                        if (UploadArchives())
+                            PumpMessagesWhileBusy();
                     }
                 }
                 else
@@ -179,8 +179,8 @@ internal static class Program
                     if (IsSilent)
                     {
                         IsBusy = true;
-                        UploadArchives();
-                        PumpMessagesWhileBusy();
+                        if (UploadArchives())
+                            PumpMessagesWhileBusy();
                     }
                     else
                     {
