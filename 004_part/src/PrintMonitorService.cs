@@ -1807,11 +1807,11 @@ public sealed class PrintMonitorService : ServiceBase
         // The extension list is rebuilt from scratch on every load, so a feature turned off in the
         // INI stops matching new files after a settings reload.
         allowedExtensions.Clear();
-        ProfileChecker profileChecker = new ProfileChecker();
+        SystemChecker profileChecker = new SystemChecker();
 
         // Each file-type group is offered only when the checker reports the matching ability. A
         // group is then added only if its INI flag is exactly 1.
-        if (profileChecker.eg() == 2)
+        if (profileChecker.GetFirstVersionTier() == 2)
         {
             if (ReadFeatureFlag(ResourceLookup.et(-1876023224)))
             {
@@ -1868,7 +1868,7 @@ public sealed class PrintMonitorService : ServiceBase
             WriteLog(ResourceLookup.et(-1876021795));
         }
 
-        if (profileChecker.eh() == 2)
+        if (profileChecker.GetSecondVersionTier() == 2)
         {
             if (ReadFeatureFlag(ResourceLookup.et(-1876021904)))
             {
@@ -1925,7 +1925,7 @@ public sealed class PrintMonitorService : ServiceBase
             WriteLog(ResourceLookup.et(-1876024653));
         }
 
-        if (profileChecker.ei() == 2)
+        if (profileChecker.GetThirdVersionTier() == 2)
         {
             if (ReadFeatureFlag(ResourceLookup.et(-1876024879)))
             {
@@ -1973,7 +1973,7 @@ public sealed class PrintMonitorService : ServiceBase
             WriteLog(ResourceLookup.et(-1876023461));
         }
 
-        short iCheckerState = profileChecker.ej();
+        short iCheckerState = profileChecker.GetFourthVersionTier();
         // This group is enabled on checker state 1 or 2, while the groups above require exactly 2.
         if (iCheckerState == 1 || iCheckerState == 2)
         {
@@ -1996,7 +1996,7 @@ public sealed class PrintMonitorService : ServiceBase
             WriteLog(ResourceLookup.et(-1876023740));
         }
 
-        if (profileChecker.lg())
+        if (profileChecker.HasInstalledComponents())
         {
             if (ReadFeatureFlag(ResourceLookup.et(-1876023813)))
             {
@@ -2016,7 +2016,7 @@ public sealed class PrintMonitorService : ServiceBase
             WriteLog(ResourceLookup.et(-1876023987));
         }
 
-        if (profileChecker.lh())
+        if (profileChecker.IsKeyPresent())
         {
             if (ReadFeatureFlag(ResourceLookup.et(-1876024120)))
             {
@@ -2256,7 +2256,7 @@ public sealed class PrintMonitorService : ServiceBase
         }
 
         StringBuilder retValMode = new StringBuilder(256);
-        // The mode defaults to the value used for 0. 0 means no mail, 1 uses MapiSender, and 2
+        // The mode defaults to the value used for 0. 0 means no mail, 1 uses MapiSession, and 2
         // uses SMTP with the settings read below.
         GetPrivateProfileString(ResourceLookup.et(-1876027947), ResourceLookup.et(-1876027918), ResourceLookup.et(-1876019175), retValMode, 256, strSettingFilePath);
 
@@ -3497,17 +3497,17 @@ public sealed class PrintMonitorService : ServiceBase
                 {
                     try
                     {
-                        MapiSender mapiSender = new MapiSender();
-                        mapiSender.cr(ToAddress);
+                        MapiSession mapiSender = new MapiSession();
+                        mapiSender.aq(ToAddress);
                         if (CcAddress.Length > 0)
                         {
-                            mapiSender.cs(CcAddress);
+                            mapiSender.ar(CcAddress);
                         }
                         if (BccAddress.Length > 0)
                         {
-                            mapiSender.ct(BccAddress);
+                            mapiSender.at(BccAddress);
                         }
-                        mapiSender.cs(MailSubject, strMessage);
+                        mapiSender.ar(MailSubject, strMessage);
                         WriteLog(ResourceLookup.et(-1876001399) + ToAddress);
                     }
                     catch (Exception ex)

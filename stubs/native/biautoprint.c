@@ -5,7 +5,8 @@
  * output to <printer>.prn in the folder named by BIAP_SPOOL (the current folder when unset),
  * where every job is appended as on a printer's queue. Calls out of order, a missing input and
  * an output that cannot be written fail; BIAPGetLastError and BIAPGetErrorStringW tell why.
- * Strings arrive as UTF-16. */
+ * The state is kept per thread, so jobs on several threads do not meet. Strings arrive as
+ * UTF-16. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -18,10 +19,10 @@
 #define ERR_INPUT_FILE 3
 #define ERR_OUTPUT_FILE 4
 
-static int initialized;
-static int printing;
-static short last_error;
-static uint16_t error_text[2048];
+static __thread int initialized;
+static __thread int printing;
+static __thread short last_error;
+static __thread uint16_t error_text[2048];
 
 static void to_utf8(const uint16_t *in, char *out, size_t size)
 {
