@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -17,6 +18,18 @@ public class PrintHtmlTests
 
         string page = Path.Combine(ProgramRunner.NewTempFolder(), "page.html");
         File.WriteAllText(page, "<html><body>page</body></html>");
-        Assert.Equal(96, ProgramRunner.Run(Exe, null, out output, page, "/e\"NoSuchCloseEvent\""));
+        using (Process process = ProgramRunner.Start(Exe, null, page, "/e\"NoSuchCloseEvent\""))
+        {
+            System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
+            Assert.True(process.WaitForExit(60000));
+            // The close-event thread ends the process with 96. When Mono's WebBrowser, which has
+            // no engine here, already exists by then, Mono finalizes it on the way out and its
+            // Dispose throws, which ends the process with 255 instead.
+            if (process.ExitCode != 96)
+            {
+                Assert.Equal(255, process.ExitCode);
+                Assert.Contains("at System.Windows.Forms.WebBrowserBase.Dispose", errors.Result);
+            }
+        }
     }
 }

@@ -40,6 +40,7 @@ internal static class ProgramRunner
         ProcessStartInfo info = new ProcessStartInfo("mono", arguments.ToString());
         info.UseShellExecute = false;
         info.RedirectStandardOutput = true;
+        info.RedirectStandardError = true;
         if (environment != null)
         {
             foreach (KeyValuePair<string, string> pair in environment)
@@ -56,12 +57,14 @@ internal static class ProgramRunner
         using (MemoryStream buffer = new MemoryStream())
         {
             System.Threading.Tasks.Task copy = process.StandardOutput.BaseStream.CopyToAsync(buffer);
+            System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
             if (!process.WaitForExit(120000))
             {
                 process.Kill();
                 throw new TimeoutException(exePath + " did not end");
             }
             copy.Wait();
+            errors.Wait();
             output = buffer.ToArray();
             return process.ExitCode;
         }
