@@ -77,7 +77,16 @@ internal sealed class PrinterInterop
     {
         try
         {
-            string strError = Print();
+            string strError;
+            try
+            {
+                strError = Print();
+            }
+            catch (Exception ex)
+            {
+                // The print library could not be used at all: a failed print too.
+                strError = ex.Message;
+            }
             File.Copy(strFilePath, TargetPath(strBackupPath), true);
             if (strError == null)
             {
