@@ -25,7 +25,8 @@ public class BiPrintEmailTests
         "--YY\nContent-Type: text/html; charset=utf-8\n\n<html><body><b>HTML body</b></body></html>\n--YY--\n" +
         "--XX\nContent-Type: text/plain; name=\"notes.txt\"\nContent-Disposition: attachment; filename=\"notes.txt\"\n\nfirst attachment\n" +
         "--XX\nContent-Type: application/octet-stream; name=\"data.bin\"\nContent-Disposition: attachment; filename=\"data.bin\"\n" +
-        "Content-Transfer-Encoding: base64\n\nAAECAwQ=\n--XX--\n";
+        "Content-Transfer-Encoding: base64\n\nAAECAwQ=\n" +
+        "--XX\nContent-Type: text/plain; name=\"notes.txt\"\nContent-Disposition: attachment; filename=\"notes.txt\"\n\nsecond attachment\n--XX--\n";
 
     // Encrypted with openssl smime for a certificate whose private key was thrown away.
     private const string EncryptedMail =
@@ -78,6 +79,8 @@ public class BiPrintEmailTests
         Assert.Empty(body.Attachments);
         Assert.Equal("first attachment", File.ReadAllText(Path.Combine(output, "notes.txt")));
         Assert.Equal(new byte[] { 0, 1, 2, 3, 4 }, File.ReadAllBytes(Path.Combine(output, "data.bin")));
+        // A second attachment of the same name is kept and printed under a numbered name.
+        Assert.Equal("second attachment", File.ReadAllText(Path.Combine(output, "notes (2).txt")));
         Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(folder, "tmp")));
     }
 

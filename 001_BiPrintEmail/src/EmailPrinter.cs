@@ -63,18 +63,11 @@ namespace BiPrintEmail
         }
 
         /// <summary>
-        /// Any process other than a plain 32-bit process on a 32-bit OS counts as 64-bit. A 32-bit
-        /// process on 64-bit Windows sees PROCESSOR_ARCHITEW6432 set, so it also takes the 64-bit
-        /// path.
+        /// The native library must match the process, not the OS: a 32-bit process on 64-bit
+        /// Windows loads the 32-bit library.
         /// </summary>
         private bool Is64Bit() {
-            String ProcArc = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-            String ProcArc32 = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432");
-            if (ProcArc == "x86" && ProcArc32 == null) {
-                return false;
-            }
-            else
-                return true;
+            return Environment.Is64BitProcess;
         }
 
         /// <summary>
@@ -251,8 +244,9 @@ namespace BiPrintEmail
                 }
                 #endregion
                 #region strip signature
-                // The signature is removed before decryption and before the body is rewritten, so
-                // the saved MHT holds the plain content.
+                // An outer signature is removed before decryption, a signature found inside the
+                // decrypted content after it, and both before the body is rewritten, so the saved
+                // MHT holds the plain content.
                 if (mailMessage.IsSigned)
                 {
                     Program.Log("Remove signature from email file");
@@ -276,6 +270,11 @@ namespace BiPrintEmail
                     {
                         Program.Log("Decrypt mail");
                         mailMessage.Decrypt();
+                        if (mailMessage.IsSigned)
+                        {
+                            Program.Log("Remove signature from decrypted email file");
+                            mailMessage.RemoveSignature();
+                        }
                     }
                 }
                 #endregion
@@ -325,6 +324,12 @@ namespace BiPrintEmail
                 foreach (Attachment mail in mailMessage.Attachments)
                 {
                     string sNewFileName = GetAttachmentPath(emailTempDir, mail.FileName);
+                    // Attachments may share a file name: a later one gets a number, so that none
+                    // overwrites another.
+                    for (int n = 2; File.Exists(sNewFileName); n++)
+                    {
+                        sNewFileName = GetAttachmentPath(emailTempDir, Path.GetFileNameWithoutExtension(mail.FileName) + " (" + n + ")" + Path.GetExtension(mail.FileName));
+                    }
                     Program.Log("Saving attachment: " + sNewFileName);
                     mail.Save(sNewFileName);
                     // Spins until the saved file can be opened. If the file never appears, this
