@@ -39,9 +39,10 @@ namespace PrintHTML
         void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             Program.Log("Document completed: " + e.Url.ToString());
-            // Frames raise DocumentCompleted too, so only completion of the main frame URL marks
-            // the page as loaded.
-            if (e.Url.Equals(mainFrameUri))
+            // Frames raise DocumentCompleted too, so only completion of the URL the browser itself
+            // shows marks the page as loaded; after a redirect or on an error page for a missing
+            // file that is no longer the first navigated URL.
+            if (e.Url.Equals(browser.Url))
                 htmlLoaded = true;
         }
 

@@ -99,7 +99,7 @@ namespace PrintHTML
         [HandleProcessCorruptedStateExceptions]
         static int Main(string[] args)
         {
-            if (args.Length < 1)
+            if (args.Length < 2)
             {
                 return ERROR_BAD_ARGUMENTS;
             }
@@ -126,6 +126,9 @@ namespace PrintHTML
                 isFinishedLock = new object();
 
                 Thread t = new Thread(new ParameterizedThreadStart(CloseEventWaitThread));
+                // A background waiter does not keep the process alive once Main has returned, also
+                // when printing failed and Main returns the error code.
+                t.IsBackground = true;
                 t.Start(wait_for_close_event);
 
                 HtmlPrinter print = new HtmlPrinter(disableCompRendering);
