@@ -44,15 +44,28 @@ namespace PrintXPS
             log((string)eventname);
             log("closethread eventname " + (string)eventname);
 
-            EventWaitHandle waiter = EventWaitHandle.OpenExisting((string)eventname, EventWaitHandleRights.Synchronize);
+            EventWaitHandle waiter;
+            try
+            {
+                waiter = EventWaitHandle.OpenExisting((string)eventname, EventWaitHandleRights.Synchronize);
+            }
+            catch (Exception)
+            {
+                // An exception left on this thread would crash the process, so an event that
+                // cannot be opened ends it with the error code here.
+                log("cannot open event");
+                Environment.Exit(ERROR_UNHANDLED_EXCEPTION);
+                return;
+            }
             log("event opened ");
             waiter.WaitOne();
             log("Received CloseHelperEvent");
 
             setIsFinished(true);
+            // Main sees the flag within 50 ms, aborts this thread and returns 0. Only if it has
+            // not done so within 3000 ms is the process ended here with code 1.
+            Thread.Sleep(3000);
             log("Helper process did not close");
-            // Once the event is signalled, the process exits here with code 1, so the polling loop
-            // in Main normally never reaches its return of 0.
             Environment.Exit(1);
         }
 
@@ -84,7 +97,7 @@ namespace PrintXPS
 
                 // Drops the first two characters of the third argument and strips any double
                 // quotes; what remains must name an existing system event or the waiter thread
-                // throws.
+                // ends the process with ERROR_UNHANDLED_EXCEPTION.
                 string eventname = args[2].Substring(2).Replace("\"","");
 
                 // The lock object must exist before the waiter thread starts, because that thread
