@@ -150,6 +150,17 @@ public class PDEmailSenderTests : IDisposable
     }
 
     [Fact]
+    public void ProfileNameIsReadBackUnderItsIndex()
+    {
+        RegistrySettings settings = new RegistrySettings();
+        settings.SubKeyPath = root + @"\names";
+        settings.ProfileIndex = 2;
+        settings.SetValue(RegistrySettings.SettingKey.ProfileName, "Second");
+
+        Assert.Equal("Second", settings.GetValue(RegistrySettings.SettingKey.ProfileName));
+    }
+
+    [Fact]
     public void TestSendReachesTheGivenAddress()
     {
         // host, port, user, password, SSL flag, address; the program ends in a message box.

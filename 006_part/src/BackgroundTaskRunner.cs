@@ -50,6 +50,9 @@ internal sealed class BackgroundTaskRunner
 		}
 		this.mailSender.Subject = StringTable.Get(-1526460435);
 		this.mailSender.Body = StringTable.Get(-1526460449);
+		// The handle exists before the send and the watchdog start, so a completion or timeout
+		// that comes at once finds it.
+		this.sendDone = new EventWaitHandle( false, EventResetMode.ManualReset );
 		// The progress window must exist before the watchdog starts, because the timeout path
 		// closes it.
 		this.ShowProgress();
@@ -66,9 +69,6 @@ internal sealed class BackgroundTaskRunner
 			MessageBox.Show( errorMessage, StringTable.Get(-1526456986), MessageBoxButtons.OK, MessageBoxIcon.Asterisk );
 			return;
 		}
-		// The handle is created only after Send returns, so a completion or timeout that signals
-		// it earlier would find it null.
-		this.sendDone = new EventWaitHandle( false, EventResetMode.ManualReset );
 		// Blocks the calling thread until the completion handler or the timeout sets the handle.
 		this.sendDone.WaitOne();
 	}
@@ -77,13 +77,17 @@ internal sealed class BackgroundTaskRunner
 	private void OnSendCompleted( object sender, MailSentEventArgs e )
 	{
 		// Stops the watchdog first, so it cannot also report a timeout for a send that already
-		// finished.
-		this.watchdogThread.Abort();
+		// finished. A cancellation comes from the watchdog itself, which may still show its
+		// message, so it is left to end by itself.
+		if( !e.GetCompletedArgs().Cancelled )
+		{
+			this.watchdogThread.Abort();
+		}
 		this.CloseProgress();
 		if( e.GetCompletedArgs().Cancelled )
 		{
-			// A cancellation comes from OnSendTimeout, which has already shown its own message, so
-			// only the wait is released.
+			// A cancellation comes from OnSendTimeout, which shows its own message, so only the
+			// wait is released.
 			this.sendDone.Set();
 			return;
 		}
@@ -157,7 +161,8 @@ internal sealed class BackgroundTaskRunner
 			// Close on a form that is not yet created would fail, so this waits for the form's
 			// signal first.
 			this.progressReady.WaitOne();
-			this.progressForm.Close();
+			// The form belongs to the window thread, so it is closed on that thread.
+			this.progressForm.Invoke( new MethodInvoker( this.progressForm.Close ) );
 			// Waits for the window thread to finish, so by the time this returns the window is
 			// gone.
 			this.progressThread.Join();

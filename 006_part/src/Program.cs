@@ -228,8 +228,9 @@ internal static class Program
                          Environment.GetCommandLineArgs()[4],
                          by, @as);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                AttachmentHelper.WriteLog(StringTable.Get(-1526460536) + ex.Message);
             }
             try
             {
@@ -848,23 +849,24 @@ internal static class Program
 
         //pobranie oryginalnych nazw plików do usunięcia
         System.Collections.ArrayList lstlist = new System.Collections.ArrayList();
-        StreamReader lsr = new StreamReader(@path, true);
-
-        string list;
-        while ((list = lsr.ReadLine()) != null)
+        using (StreamReader lsr = new StreamReader(@path, true))
         {
-            int lstpos = list.IndexOf("del:");
-            if (lstpos != -1)
+            string list;
+            while ((list = lsr.ReadLine()) != null)
             {
-                // Keeps the text that starts 14 characters after "del:" and drops the last 2
-                // characters of the line. A line shorter than that makes Substring throw, and
-                // nothing here catches it.
-                string file = list.Substring(lstpos + 14, list.Length - (lstpos + 14 + 2));
-                if (!(lstlist.Contains(file)))
-                    lstlist.Add(file);
+                int lstpos = list.IndexOf("del:");
+                if (lstpos != -1)
+                {
+                    // Keeps the text that starts 14 characters after "del:" and drops the last 2
+                    // characters of the line. A line shorter than that makes Substring throw, and
+                    // nothing here catches it; the reader is still closed.
+                    string file = list.Substring(lstpos + 14, list.Length - (lstpos + 14 + 2));
+                    if (!(lstlist.Contains(file)))
+                        lstlist.Add(file);
+                }
             }
+            lsr.Close();
         }
-        lsr.Close();
 
         // Duplicate names are dropped while reading, and the file order is kept.
         return (string[])lstlist.ToArray(typeof(string));
@@ -966,7 +968,7 @@ internal static class Program
             else
             {
                 @do = "Wiadomość została przygotowana";
-                @as = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", @do, ltmp);
+                @as = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", new MailSentEventArgs(null, Hosts, Users, Passwords).GetAllRecipients(), ltmp);
             }
         }
         else

@@ -31,7 +31,10 @@ internal sealed partial class RegistrySettings
 		RegistryKey root = this.GetRootKey();
 		// A null result means the key is missing or cannot be opened; either way it is reported as
 		// absent.
-		return root.OpenSubKey( keyPath ) != null;
+		using( RegistryKey subKey = root.OpenSubKey( keyPath ) )
+		{
+			return subKey != null;
+		}
 	}
 
 	// Метод удаляет подключ и все его значения, возвращает true
@@ -55,9 +58,13 @@ internal sealed partial class RegistrySettings
 		{
 			subKey = root.CreateSubKey( this.SubKeyPath );
 		}
-		// Writes the bare name with no ProfileIndex suffix, while GetValue appends the index for
-		// ProfileName.
+		// The profile name is stored once per profile, under the same name GetValue reads.
+		if( key == RegistrySettings.SettingKey.ProfileName )
+		{
+			valueName += this.ProfileIndex;
+		}
 		subKey.SetValue( valueName, value );
+		subKey.Close();
 		root = null;
 		subKey = null;
 	}
@@ -82,6 +89,7 @@ internal sealed partial class RegistrySettings
 			{
 				result = Convert.ToString( subKey.GetValue( valueName ) );
 			}
+			subKey.Close();
 		}
 		root = null;
 		subKey = null;
