@@ -90,9 +90,10 @@ internal sealed class ServiceConfigurator
         }
         // Open the service
         IntPtr serviceHandle = OpenService(scHandle, sericeController.ServiceName, (uint)(ServiceAccessRights.QueryConfig | ServiceAccessRights.ChangeConfig));
-        // If this throws, the manager handle opened above is not closed.
+        // The manager handle opened above is closed before the error is thrown.
         if (serviceHandle == IntPtr.Zero)
         {
+            CloseServiceHandle(scHandle);
             throw new ExternalException("Open Service Error");
         }
         // Change Start Mode
@@ -115,13 +116,14 @@ internal sealed class ServiceConfigurator
         {
             int nError = Marshal.GetLastWin32Error();
             Win32Exception win32Exception = new Win32Exception(nError);
+            CloseServiceHandle(serviceHandle);
+            CloseServiceHandle(scHandle);
             // This message carries the Win32 reason text, such as access denied or a service
             // marked for deletion.
             throw new ExternalException("Could not change service start type: "
                     + win32Exception.Message);
         }
-        // Handles are closed only on success; close the service handle before the manager handle
-        // it came from.
+        // On success too, close the service handle before the manager handle it came from.
         CloseServiceHandle(serviceHandle);
         CloseServiceHandle(scHandle);
     }

@@ -63,6 +63,10 @@ public sealed partial class ServiceSettingsForm : global::System.Windows.Forms.F
 				break;
 			}
 		}
+		foreach (ServiceController serviceController in services)
+		{
+			serviceController.Dispose();
+		}
 		if (keepDisabled)
 		{
 			comboBoxStatus.Enabled = false;
@@ -77,6 +81,8 @@ public sealed partial class ServiceSettingsForm : global::System.Windows.Forms.F
 			comboBoxNumOfInstance.Items.Add(ActiveConverter.ConvertHexToString("44 45 46 41 55 4C 54"));
 		}
 		comboBoxNumOfInstance.Text = startMode;
+		// The combo may not show the real start mode, so OK changes it only when the user did.
+		this.startModeIndex = comboBoxNumOfInstance.SelectedIndex;
 
 
 		RegistryKey localMachine = global::Microsoft.Win32.Registry.LocalMachine;
@@ -136,18 +142,23 @@ public sealed partial class ServiceSettingsForm : global::System.Windows.Forms.F
 	{
 		string escapedName = (serviceName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
 		string query = "SELECT StartMode FROM Win32_Service WHERE Name='" + escapedName + "'";
-		ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(query);
-		ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-		foreach (ManagementObject managementObject in managementObjectCollection)
+		using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(query))
+		using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
 		{
-			return managementObject["StartMode"].ToString();
+			foreach (ManagementObject managementObject in managementObjectCollection)
+			{
+				using (managementObject)
+				{
+					return managementObject["StartMode"].ToString();
+				}
+			}
 		}
 		return string.Empty;
 	}
 
 	private void buttonOK_Click(object sender, global::System.EventArgs e)
 	{
-		if (serviceExists)
+		if (serviceExists && comboBoxNumOfInstance.SelectedIndex != this.startModeIndex)
 		{
 			ServiceStartMode serviceStartMode = ServiceStartMode.Automatic;
 			if (comboBoxNumOfInstance.SelectedIndex == 0)
@@ -323,6 +334,7 @@ public sealed partial class ServiceSettingsForm : global::System.Windows.Forms.F
 
 	private volatile string selectedInstance;
 	private bool serviceExists;
+	private int startModeIndex;
 	private global::System.ComponentModel.IContainer components;
 	private global::System.Windows.Forms.Button buttonExit;
 	private global::System.Windows.Forms.Label label;

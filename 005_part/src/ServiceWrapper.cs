@@ -27,39 +27,43 @@ internal sealed class ServiceWrapper
 
     public void StopService()
     {
-        ServiceController serviceController = new ServiceController(GetServiceName());
-        try
+        using (ServiceController serviceController = new ServiceController(GetServiceName()))
         {
-            var serviceTimeOut = TimeSpan.FromMilliseconds(10000);
-            // Stop throws if the service is already stopped or cannot accept a stop; WaitForStatus
-            // throws a timeout after 10 seconds.
-            serviceController.Stop();
-            serviceController.WaitForStatus(ServiceControllerStatus.Stopped, serviceTimeOut);
-        }
-        catch (Exception ex)
-        {
-            // No error is shown when the service is stopped or already stopping, so a slow stop
-            // that exceeds the timeout stays silent.
-            if (serviceController.Status != ServiceControllerStatus.Stopped && serviceController.Status != ServiceControllerStatus.StopPending)
-                MessageBox.Show(@"Could Not Stop service " + GetServiceName() + @": " + ex.Message,
-                GetServiceName() + @" Manager", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            try
+            {
+                var serviceTimeOut = TimeSpan.FromMilliseconds(10000);
+                // Stop throws if the service is already stopped or cannot accept a stop; WaitForStatus
+                // throws a timeout after 10 seconds.
+                serviceController.Stop();
+                serviceController.WaitForStatus(ServiceControllerStatus.Stopped, serviceTimeOut);
+            }
+            catch (Exception ex)
+            {
+                // No error is shown when the service is stopped or already stopping, so a slow stop
+                // that exceeds the timeout stays silent.
+                if (serviceController.Status != ServiceControllerStatus.Stopped && serviceController.Status != ServiceControllerStatus.StopPending)
+                    MessageBox.Show(@"Could Not Stop service " + GetServiceName() + @": " + ex.Message,
+                    GetServiceName() + @" Manager", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
     }
 
     public void StartService()
     {
 
-        ServiceController serviceController = new ServiceController(GetServiceName());
-        try
+        using (ServiceController serviceController = new ServiceController(GetServiceName()))
         {
-            var serviceTimeOut = TimeSpan.FromMilliseconds(10000);
-            serviceController.Start();
-            serviceController.WaitForStatus(ServiceControllerStatus.Running, serviceTimeOut);
-        }
-        catch (Exception ex)
-        {
-            MessageBox.Show(@"Could not start service " + GetServiceName() + @": " + ex.Message,
-            GetServiceName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            try
+            {
+                var serviceTimeOut = TimeSpan.FromMilliseconds(10000);
+                serviceController.Start();
+                serviceController.WaitForStatus(ServiceControllerStatus.Running, serviceTimeOut);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(@"Could not start service " + GetServiceName() + @": " + ex.Message,
+                GetServiceName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
     }
 
@@ -69,7 +73,9 @@ internal sealed class ServiceWrapper
     /// </summary>
     public bool IsServiceRunning()
     {
-        ServiceController serviceController = new ServiceController(GetServiceName());
-        return (serviceController.Status == ServiceControllerStatus.StartPending || serviceController.Status == ServiceControllerStatus.Running);
+        using (ServiceController serviceController = new ServiceController(GetServiceName()))
+        {
+            return (serviceController.Status == ServiceControllerStatus.StartPending || serviceController.Status == ServiceControllerStatus.Running);
+        }
     }
 }

@@ -238,11 +238,11 @@ internal sealed class SystemChecker
 				}
 				if (regKey.OpenSubKey(@"Setup") != null)
 				{
-					if (regKey.OpenSubKey(@"Microsoft .NET Framework 4.5(x86 and x64) ENU-x86-x64 DVD CD (Core)") != null)
+					if (regKey.OpenSubKey(@"Setup\Microsoft .NET Framework 4.5(x86 and x64) ENU-x86-x64 DVD CD (Core)") != null)
 					{
 						x86Installed = true;
 					}
-					if (regKey.OpenSubKey(@"Microsoft .NET Framework 4.5(x86 and x64) ENU-x86-x64 DVD CD (Core)") != null)
+					if (regKey.OpenSubKey(@"Setup\Microsoft .NET Framework 4.5(x86 and x64) ENU-x86-x64 DVD CD (Core)") != null)
 					{
 						x64Installed = true;
 					}
