@@ -422,8 +422,9 @@ public sealed class PrintMonitorService : ServiceBase
 
         // Stop blocks until every printer name is back in the pool. A name taken for a job comes
         // back only when that job returns it, so a job that never returns it keeps OnStop here
-        // indefinitely.
-        while (PrinterNames.Count < ThreadCount)
+        // indefinitely. After a failed printer setup the pool never filled and no job ran, so
+        // there is nothing to wait for.
+        while (!printerSetupFailed && PrinterNames.Count < ThreadCount)
         {
             Thread.Sleep(100);
         }
@@ -576,8 +577,18 @@ public sealed class PrintMonitorService : ServiceBase
 
             foreach (var strFile in strFilenames)
             {
-                bool bHidden = (File.GetAttributes(strFile) & FileAttributes.Hidden) == FileAttributes.Hidden;
-                bool bHiddenSys = (File.GetAttributes(strFile) & FileAttributes.System) == FileAttributes.System;
+                bool bHidden;
+                bool bHiddenSys;
+                // A file listed a moment ago may be gone already.
+                try
+                {
+                    bHidden = (File.GetAttributes(strFile) & FileAttributes.Hidden) == FileAttributes.Hidden;
+                    bHiddenSys = (File.GetAttributes(strFile) & FileAttributes.System) == FileAttributes.System;
+                }
+                catch (IOException)
+                {
+                    continue;
+                }
 
                 // The log file may live in the watched folder, so it is skipped to keep the
                 // service from processing its own log.
@@ -653,8 +664,8 @@ public sealed class PrintMonitorService : ServiceBase
                             {
 
                                 // The schedule is checked again per file. A window that closes
-                                // mid-batch stops dispatch; the files left in BatchPending are
-                                // dropped by the Clear below, not requeued.
+                                // mid-batch stops dispatch; the files not dispatched go back to
+                                // NewPendingFiles after the loop.
                                 if (ShutdownRequested || !schedule.IsActiveNow())
                                 {
                                     break;
@@ -739,8 +750,11 @@ public sealed class PrintMonitorService : ServiceBase
                                 UpdatePendingCount();
 
                                 // Marked as processed after dispatch, not after the print
-                                // finishes.
-                                ProcessedFiles.Add(ListItem.FilePath);
+                                // finishes; a file whose wait for a printer was cut short is not.
+                                if (!waitPrintingBusy)
+                                {
+                                    ProcessedFiles.Add(ListItem.FilePath);
+                                }
 
                             }
 
@@ -751,12 +765,18 @@ public sealed class PrintMonitorService : ServiceBase
 
 
                         }
+                        // Files left undispatched by a closing window or a stop wait for the
+                        // next batch.
+                        lock (NewPendingFiles)
+                        {
+                            NewPendingFiles.AddRange(BatchPending.Where(item => !ProcessedFiles.Contains(item.FilePath)));
+                        }
                         BatchPending.Clear();
                         ProcessedFiles.Clear();
 
                         // Both BatchPending and ProcessedFiles were just cleared, so this count
                         // equals NewPendingFiles.Count, which is files that arrived during the
-                        // batch.
+                        // batch or were left undispatched.
                         int count = NewPendingFiles.Count + BatchPending.Count - ProcessedFiles.Count;
 
                         RunProfileJob(ResourceLookup.et(-1876017211) + count.ToString());
@@ -826,8 +846,18 @@ public sealed class PrintMonitorService : ServiceBase
             bool bTempFileExists = e.Name.StartsWith(ResourceLookup.et(-1876017266));
 
 
-            bool bHidden = (File.GetAttributes(e.FullPath) & FileAttributes.Hidden) == FileAttributes.Hidden;
-            bool bHiddenSys = (File.GetAttributes(e.FullPath) & FileAttributes.System) == FileAttributes.System;
+            bool bHidden;
+            bool bHiddenSys;
+            // A short-lived file may be gone already; there is nothing to queue then.
+            try
+            {
+                bHidden = (File.GetAttributes(e.FullPath) & FileAttributes.Hidden) == FileAttributes.Hidden;
+                bHiddenSys = (File.GetAttributes(e.FullPath) & FileAttributes.System) == FileAttributes.System;
+            }
+            catch (IOException)
+            {
+                return;
+            }
 
             if ((!bTempFileExists) && (!bHidden) && (!bHiddenSys))
 
@@ -849,10 +879,11 @@ public sealed class PrintMonitorService : ServiceBase
 
 
                     // Blocks the watcher callback until the file can be opened for reading, so a
-                    // file that is still being written is not queued half-copied.
-                    while (!isFileAccessable(e.FullPath))
+                    // file that is still being written is not queued half-copied. A file that is
+                    // gone meanwhile is not queued.
+                    if (!isFileAccessable(e.FullPath))
                     {
-
+                        return;
                     }
 
 
@@ -913,17 +944,30 @@ public sealed class PrintMonitorService : ServiceBase
 
             foreach (var strFile in strFilenames)
             {
-                bool bHidden = (File.GetAttributes(strFile) & FileAttributes.Hidden) == FileAttributes.Hidden;
-                bool bHiddenSys = (File.GetAttributes(strFile) & FileAttributes.System) == FileAttributes.System;
+                bool bHidden;
+                bool bHiddenSys;
+                // A file listed a moment ago may be gone already.
+                try
+                {
+                    bHidden = (File.GetAttributes(strFile) & FileAttributes.Hidden) == FileAttributes.Hidden;
+                    bHiddenSys = (File.GetAttributes(strFile) & FileAttributes.System) == FileAttributes.System;
+                }
+                catch (IOException)
+                {
+                    continue;
+                }
 
                 if ((strFile != strLogFilePath) && (!bHidden) && (!bHiddenSys))
                 {
                     if (allowedExtensions.Any(s => strFile.Contains(s)))
                     {
 
-                        // This rescan adds without taking the NewPendingFiles lock that the
-                        // monitor loop and the Created handler use.
-                        NewPendingFiles.Add(new PendingFile(strFile, 0));
+                        // The rescan adds under the NewPendingFiles lock that the monitor loop and
+                        // the Created handler use.
+                        lock (NewPendingFiles)
+                        {
+                            NewPendingFiles.Add(new PendingFile(strFile, 0));
+                        }
                     }
 
                 }
@@ -932,8 +976,13 @@ public sealed class PrintMonitorService : ServiceBase
 
             // Distinct compares PendingFile by value, so only entries with the same path and the
             // same Copies are merged. A rescan after a settings change would otherwise queue every
-            // file twice.
-            NewPendingFiles = NewPendingFiles.Distinct().ToList();
+            // file twice. The list is thinned in place, so every thread keeps locking the same one.
+            lock (NewPendingFiles)
+            {
+                List<PendingFile> distinctFiles = NewPendingFiles.Distinct().ToList();
+                NewPendingFiles.Clear();
+                NewPendingFiles.AddRange(distinctFiles);
+            }
 
             NewFileWatcher.Path = strOutputPath.ToString();
 
@@ -1222,7 +1271,10 @@ public sealed class PrintMonitorService : ServiceBase
 
             // Called after ThreadCount is set, because one check depends on it.
             if (!ValidatePrinterSettings())
+            {
+                printerSetupFailed = true;
                 return false;
+            }
 
             StringBuilder retValProfile = new StringBuilder(512);
             GetPrivateProfileString(ResourceLookup.et(-1876018144), ResourceLookup.et(-1876020277), ResourceLookup.et(-1876020283), retValProfile, 512, strSettingFilePath);
@@ -2809,8 +2861,15 @@ public sealed class PrintMonitorService : ServiceBase
         }
 
         strDayOfMonthMask = retVal.ToString();
-        // If no position is set, strDays is empty and Remove(-2) throws. Nothing here catches it,
-        // so the exception reaches the caller of LoadConfiguration.
+        // A mask with no position set leaves no day to run on and is refused, like an empty days
+        // mask; strDays is then never empty below.
+        if (strDays.Length == 0)
+        {
+            log_To_EventViewer(string.Format(ResourceLookup.et(-1876032080)), EventLogEntryType.Error);
+            WriteLog(ResourceLookup.et(-1876032080));
+            scheduleType = 0;
+            return false;
+        }
         log_To_EventViewer(string.Format(ResourceLookup.et(-1876032235) + strDays.Remove(strDays.Length - 2)), EventLogEntryType.Information);
         WriteLog(ResourceLookup.et(-1876032235) + strDays.Remove(strDays.Length - 2));
         return true;
@@ -3151,23 +3210,25 @@ public sealed class PrintMonitorService : ServiceBase
 
     private bool isFileAccessable(string strPath)
     {
-        try
+        while (true)
         {
-            // A missing file returns false at once. An open error is retried every 100 ms by
-            // recursion until the file opens or disappears.
-            if (File.Exists(strPath))
+            try
             {
-                using (File.OpenRead(strPath))
+                // A missing file returns false at once. An open error is retried every 100 ms in
+                // this loop until the file opens or disappears.
+                if (File.Exists(strPath))
                 {
-                    return true;
+                    using (File.OpenRead(strPath))
+                    {
+                        return true;
+                    }
                 }
+                return false;
             }
-            return false;
-        }
-        catch (Exception)
-        {
-            Thread.Sleep(100);
-            return isFileAccessable(strPath);
+            catch (Exception)
+            {
+                Thread.Sleep(100);
+            }
         }
     }
 
@@ -3534,6 +3595,7 @@ public sealed class PrintMonitorService : ServiceBase
             {
                 log_To_EventViewer(string.Format(ResourceLookup.et(-1876001439)), EventLogEntryType.Error);
                 WriteLog(ResourceLookup.et(-1876001439));
+                ReleaseBlackIceDEVMODE(hPrinter);
                 return false;
             }
         }
@@ -3549,6 +3611,7 @@ public sealed class PrintMonitorService : ServiceBase
             {
                 log_To_EventViewer(string.Format(ResourceLookup.et(-1876001619)), EventLogEntryType.Error);
                 WriteLog(ResourceLookup.et(-1876001619));
+                ReleaseBlackIceDEVMODE(hPrinter);
                 return false;
             }
         }
@@ -3560,6 +3623,7 @@ public sealed class PrintMonitorService : ServiceBase
         {
             log_To_EventViewer(string.Format(ResourceLookup.et(-1876003853)), EventLogEntryType.Error);
             WriteLog(ResourceLookup.et(-1876003853));
+            ReleaseBlackIceDEVMODE(hPrinter);
             return false;
         }
 
