@@ -16,7 +16,6 @@ namespace PrintHTML
 
         private WebBrowser browser;
         private bool htmlLoaded;
-        private Uri mainFrameUri;
 
         public HtmlPrinter(bool disableCompRendering)
         {
@@ -30,10 +29,6 @@ namespace PrintHTML
         void browser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
         {
             Program.Log("Navigating: " + e.Url.ToString());
-            // Only the first navigation is recorded as the main frame. Later navigations, such as
-            // frames, leave it unchanged.
-            if(mainFrameUri == null)
-                mainFrameUri = e.Url;
         }
 
         void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)

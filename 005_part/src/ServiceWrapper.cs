@@ -32,15 +32,15 @@ internal sealed class ServiceWrapper
             try
             {
                 var serviceTimeOut = TimeSpan.FromMilliseconds(10000);
-                // Stop throws if the service is already stopped or cannot accept a stop; WaitForStatus
-                // throws a timeout after 10 seconds.
+                // Stop throws if the service is already stopped or cannot accept a stop;
+                // WaitForStatus throws a timeout after 10 seconds.
                 serviceController.Stop();
                 serviceController.WaitForStatus(ServiceControllerStatus.Stopped, serviceTimeOut);
             }
             catch (Exception ex)
             {
-                // No error is shown when the service is stopped or already stopping, so a slow stop
-                // that exceeds the timeout stays silent.
+                // No error is shown when the service is stopped or already stopping, so a slow
+                // stop that exceeds the timeout stays silent.
                 if (serviceController.Status != ServiceControllerStatus.Stopped && serviceController.Status != ServiceControllerStatus.StopPending)
                     MessageBox.Show(@"Could Not Stop service " + GetServiceName() + @": " + ex.Message,
                     GetServiceName() + @" Manager", MessageBoxButtons.OK, MessageBoxIcon.Error);
