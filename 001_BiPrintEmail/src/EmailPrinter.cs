@@ -215,9 +215,9 @@ namespace BiPrintEmail
                 catch (Exception exLoadEmail)
                 {
                     Program.Log("Error loading email file: " + exLoadEmail.Message);
-                    Program.iErrorID = 133;
+                    Program.iErrorID = Program.BIAP_ERROR_LOAD_EMAIL_FILE;
                     Program.sErrorMSG = exLoadEmail.Message;
-                    return 133;
+                    return Program.BIAP_ERROR_LOAD_EMAIL_FILE;
                 }
 
                 #endregion
@@ -262,9 +262,9 @@ namespace BiPrintEmail
                     if (!mailMessage.CanDecrypt)
                     {
                         Program.Log("Error decrypting mail");
-                        Program.iErrorID = 134;
+                        Program.iErrorID = Program.BIAP_ERROR_DECRYPT_EMAIL;
                         Program.sErrorMSG = "Error encrypte email file";
-                        return 134;
+                        return Program.BIAP_ERROR_DECRYPT_EMAIL;
                     }
                     else
                     {
@@ -321,17 +321,17 @@ namespace BiPrintEmail
 
                 // Attachments are written to disk and their paths recorded before they are removed
                 // from the message, so they can still be printed one by one after the body.
-                foreach (Attachment mail in mailMessage.Attachments)
+                foreach (Attachment attachment in mailMessage.Attachments)
                 {
-                    string sNewFileName = GetAttachmentPath(emailTempDir, mail.FileName);
+                    string sNewFileName = GetAttachmentPath(emailTempDir, attachment.FileName);
                     // Attachments may share a file name: a later one gets a number, so that none
                     // overwrites another.
                     for (int n = 2; File.Exists(sNewFileName); n++)
                     {
-                        sNewFileName = GetAttachmentPath(emailTempDir, Path.GetFileNameWithoutExtension(mail.FileName) + " (" + n + ")" + Path.GetExtension(mail.FileName));
+                        sNewFileName = GetAttachmentPath(emailTempDir, Path.GetFileNameWithoutExtension(attachment.FileName) + " (" + n + ")" + Path.GetExtension(attachment.FileName));
                     }
                     Program.Log("Saving attachment: " + sNewFileName);
-                    mail.Save(sNewFileName);
+                    attachment.Save(sNewFileName);
                     // Spins until the saved file can be opened. If the file never appears, this
                     // loop does not end.
                     while (!CheckFileHasCopied(sNewFileName))
@@ -356,14 +356,14 @@ namespace BiPrintEmail
             catch (PathTooLongException pathEx)
             {
                 Program.Log(pathEx.ToString());
-                Program.SendSTDOMsg(139, pathEx.Message);
-                return 139;
+                Program.SendSTDOMsg(Program.BIAP_ERROR_FILE_PATH_IS_TOO_LONG, pathEx.Message);
+                return Program.BIAP_ERROR_FILE_PATH_IS_TOO_LONG;
             }
             catch (Exception ex)
             {
                 Program.Log(ex.ToString());
                 Program.SendSTDOMsg(1, ex.Message);
-                return 574;
+                return Program.BIAP_ERROR_UNHANDLED_EXCEPTION;
             }
             
             #endregion
@@ -460,7 +460,7 @@ namespace BiPrintEmail
                         // and both calls are expected to return the same code.
                         string strMsg = "Error " + BIAPGetLastError_x64().ToString() + ": " + BIAPGetErrorString_x64(BIAPGetLastError_x64()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(emailBodyTempFile);
                         Program.Log("Error printing (64-bit): " + emailBodyTempFile + ": " + strMsg);
-                        Program.iErrorID = 135;
+                        Program.iErrorID = Program.BIAP_ERROR_PRINT_EMAIL_BODY;
                         Program.sErrorMSG = strMsg;
                         return BIAPGetLastError_x64();
                     }
@@ -468,7 +468,7 @@ namespace BiPrintEmail
                     {
                         string strMsg = "Error: " + BIAPGetLastError().ToString() + ": " + BIAPGetErrorString(BIAPGetLastError()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(emailBodyTempFile);
                         Program.Log("Error printing (32-bit): " + emailBodyTempFile + ": " + strMsg);
-                        Program.iErrorID = 135;
+                        Program.iErrorID = Program.BIAP_ERROR_PRINT_EMAIL_BODY;
                         Program.sErrorMSG = strMsg;
                         return BIAPGetLastError();
                     }
@@ -480,7 +480,7 @@ namespace BiPrintEmail
                     if (!BIAPEndPrinting())
                     {
                         string strMsg = "Error " + BIAPGetLastError().ToString() + ": " + BIAPGetErrorString(BIAPGetLastError()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(emailBodyTempFile);
-                        Program.iErrorID = 136;
+                        Program.iErrorID = Program.BIAP_ERROR_END_PRINT_EMAIL_BODY;
                         Program.sErrorMSG = strMsg;
                         Program.Log("Error EndPrinting (32-bit): " + strMsg);
                         return BIAPGetLastError();
@@ -492,7 +492,7 @@ namespace BiPrintEmail
                     if (!BIAPEndPrinting_x64())
                     {
                         string strMsg = "Error " + BIAPGetLastError_x64().ToString() + ": " + BIAPGetErrorString_x64(BIAPGetLastError_x64()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(emailBodyTempFile);
-                        Program.iErrorID = 136;
+                        Program.iErrorID = Program.BIAP_ERROR_END_PRINT_EMAIL_BODY;
                         Program.sErrorMSG = strMsg;
                         Program.Log("Error EndPrinting (64-bit): " + strMsg);
                         return BIAPGetLastError_x64();
@@ -672,7 +672,7 @@ namespace BiPrintEmail
                         {
                             string strMsg = "Error " + BIAPGetLastError_x64().ToString() + ": " + BIAPGetErrorString_x64(BIAPGetLastError_x64()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(strFileName);
                             Program.Log("Error printing (64-bit): " + strFileName + ": " + strMsg);
-                            Program.iErrorID = 137;
+                            Program.iErrorID = Program.BIAP_ERROR_PRINT_EMAIL_ATTACHMENT;
                             Program.sErrorMSG = strMsg;
                             return BIAPGetLastError_x64();
                         }
@@ -680,7 +680,7 @@ namespace BiPrintEmail
                         {
                             string strMsg = "Error " + BIAPGetLastError().ToString() + ": " + BIAPGetErrorString(BIAPGetLastError()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(strFileName);
                             Program.Log("Error printing (32-bit): " + strFileName + ": " + strMsg);
-                            Program.iErrorID = 137;
+                            Program.iErrorID = Program.BIAP_ERROR_PRINT_EMAIL_ATTACHMENT;
                             Program.sErrorMSG = strMsg;
                             return BIAPGetLastError();
                         }
@@ -692,7 +692,7 @@ namespace BiPrintEmail
                         if (!BIAPEndPrinting())
                         {
                             string strMsg = "Error " + BIAPGetLastError().ToString() + ": " + BIAPGetErrorString(BIAPGetLastError()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(strFileName);
-                            Program.iErrorID = 138;
+                            Program.iErrorID = Program.BIAP_ERROR_END_PRINT_EMAIL_ATTACHMENT;
                             Program.sErrorMSG = strMsg;
                             Program.Log("Error EndPrinting (32-bit): " + strMsg);
                             return BIAPGetLastError();
@@ -704,7 +704,7 @@ namespace BiPrintEmail
                         if (!BIAPEndPrinting_x64())
                         {
                             string strMsg = "Error " + BIAPGetLastError_x64().ToString() + ": " + BIAPGetErrorString_x64(BIAPGetLastError_x64()).Replace(emailTempDir + "\\", "") + "; " + Path.GetFileName(strFileName);
-                            Program.iErrorID = 138;
+                            Program.iErrorID = Program.BIAP_ERROR_END_PRINT_EMAIL_ATTACHMENT;
                             Program.sErrorMSG = strMsg;
                             Program.Log("Error EndPrinting (64-bit): " + strMsg);
                             return BIAPGetLastError_x64();

@@ -68,8 +68,8 @@ namespace BiPrintEmail
                 Log("BiAutoPrint Email helper (BiPrintEmail) " + VERSION_STR);
                 Log("Starting email helper with following parameters: " + args[0] + " - " + args[1] + " - " + args[2] + " - " + args[3] + " - " + args[4] + " - " + args[5]);
 
-                EmailPrinter se = new EmailPrinter();
-                int iRes = se.Print(args[0], args[1], args[2], args[3], args[4]);
+                EmailPrinter emailPrinter = new EmailPrinter();
+                int iRes = emailPrinter.Print(args[0], args[1], args[2], args[3], args[4]);
                 Log("Finished printing: " + iRes);
 
                 // On failure the code and text come from iErrorID and sErrorMSG, while the process
