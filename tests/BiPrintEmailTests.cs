@@ -15,7 +15,7 @@ public class BiPrintEmailTests
     // attachments).
     private const string FlagNoMerge = "33";
 
-    private static readonly string Exe = ProgramRunner.ProgramPath("001_BiPrintEmail", "BiPrintEmail.exe");
+    private static readonly string Exe = ProgramRunner.ProgramPath("BiPrintEmail", "BiPrintEmail.exe");
 
     private const string MailWithAttachments =
         "From: a@example.test\nTo: b@example.test\nSubject: Report\nMIME-Version: 1.0\n" +
