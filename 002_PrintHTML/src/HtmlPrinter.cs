@@ -82,27 +82,27 @@ namespace PrintHTML
                 return;
             }
 
-            int ieversion = 0;
+            int emulationValue = 0;
             Program.Log("IE version: " + ieVersion.Major.ToString());
             // Majors 8, 9 and 10 map to 8888, 9999 and 10001. Version 11 and any other major,
             // including newer or older ones, get 11001.
             switch (ieVersion.Major)
             {
                 case 8:
-                    ieversion = 8888;
+                    emulationValue = 8888;
                     break;
 
                 case 9:
-                    ieversion = 9999;
+                    emulationValue = 9999;
                     break;
 
                 case 10:
-                    ieversion = 10001;
+                    emulationValue = 10001;
                     break;
 
                 case 11:
                 default:
-                    ieversion = 11001;
+                    emulationValue = 11001;
                     break;
             }
             //Note! Different versions if .NET have different values here
@@ -123,7 +123,7 @@ namespace PrintHTML
                     if (obj is int)
                     {
                         int val = (int)obj;
-                        if (val == ieversion)
+                        if (val == emulationValue)
                         { //nothing needs writing
                             rk.Dispose();
                             return;
@@ -135,7 +135,7 @@ namespace PrintHTML
                     // When the key is absent it is created, so the value can always be set below.
                     rk = registry.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
                 }
-                rk.SetValue(programName, ieversion, RegistryValueKind.DWord);
+                rk.SetValue(programName, emulationValue, RegistryValueKind.DWord);
                 rk.Dispose();
             }
             finally

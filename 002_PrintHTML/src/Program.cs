@@ -131,8 +131,8 @@ namespace PrintHTML
                 t.IsBackground = true;
                 t.Start(wait_for_close_event);
 
-                HtmlPrinter print = new HtmlPrinter(disableCompRendering);
-                print.Print(args[0]);
+                HtmlPrinter htmlPrinter = new HtmlPrinter(disableCompRendering);
+                htmlPrinter.Print(args[0]);
                 Log("Started waiting");
                 int countUp = 0;
                 while (!getIsFinished())
