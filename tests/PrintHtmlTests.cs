@@ -8,7 +8,7 @@ using Xunit;
 /// </summary>
 public class PrintHtmlTests
 {
-    private static readonly string Exe = ProgramRunner.ProgramPath("002_PrintHTML", "PrintHTML.exe");
+    private static readonly string Exe = ProgramRunner.ProgramPath("PrintHTML", "PrintHTML.exe");
 
     [Fact]
     public void RefusesMissingArgumentsAndUnknownCloseEvent()
