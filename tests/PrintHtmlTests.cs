@@ -20,12 +20,18 @@ public class PrintHtmlTests
         File.WriteAllText(page, "<html><body>page</body></html>");
         using (Process process = ProgramRunner.Start(Exe, null, page, "/e\"NoSuchCloseEvent\""))
         {
+            System.Threading.Tasks.Task<string> messages = process.StandardOutput.ReadToEndAsync();
             System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
             Assert.True(process.WaitForExit(60000));
             // The close-event thread ends the process with 96. When Mono's WebBrowser, which has
             // no engine here, already exists by then, Mono finalizes it on the way out and its
-            // Dispose throws, which ends the process with 255 instead.
-            if (process.ExitCode != 96)
+            // Dispose throws, which ends the process with 255 instead. When the exit comes while
+            // the main thread is in the WebBrowser's native code, Mono aborts the process (134).
+            if (process.ExitCode == 134)
+            {
+                Assert.Contains("at PrintHTML.HtmlPrinter:", messages.Result);
+            }
+            else if (process.ExitCode != 96)
             {
                 Assert.Equal(255, process.ExitCode);
                 Assert.Contains("at System.Windows.Forms.WebBrowserBase.Dispose", errors.Result);
