@@ -433,7 +433,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 		this.ShowInTaskbar = false;
 		this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 		this.Text = "Check Bootstrapper";
-		this.Load += new System.EventHandler(this.About_Load);
+		this.Load += new System.EventHandler(this.RequirementsForm_Load);
 		((System.ComponentModel.ISupportInitialize)(this.picWin32)).EndInit();
 		((System.ComponentModel.ISupportInitialize)(this.picIsAdmin)).EndInit();
 		((System.ComponentModel.ISupportInitialize)(this.picIisRunning)).EndInit();
@@ -462,14 +462,14 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 	/// Only tier 2 shows green for the first three checks; tier 1 is shown as red, the same as tier
 	/// 0. The images set in the designer are only defaults, and this handler overwrites them.
 	/// </summary>
-	private void About_Load(object sender, EventArgs e)
+	private void RequirementsForm_Load(object sender, EventArgs e)
 	{
 		// Each call opens the registry on its own, so the checks run in sequence when the dialog
 		// loads.
-		SystemChecker releaseInfo = new SystemChecker();
+		SystemChecker systemChecker = new SystemChecker();
 		// One result drives two marks, so picWin32 and picDotnetEnterprise always show the same
 		// colour.
-		if (releaseInfo.GetFirstVersionTier() == 2)
+		if (systemChecker.GetFirstVersionTier() == 2)
 		{
 			this.picWin32.Image = ImageResources.Green;
 			this.picDotnetEnterprise.Image = ImageResources.Green;
@@ -479,7 +479,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 			this.picWin32.Image = ImageResources.Red;
 			this.picDotnetEnterprise.Image = ImageResources.Red;
 		}
-		if (releaseInfo.GetSecondVersionTier() == 2)
+		if (systemChecker.GetSecondVersionTier() == 2)
 		{
 			this.picIsAdmin.Image = ImageResources.Green;
 		}
@@ -487,7 +487,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 		{
 			this.picIsAdmin.Image = ImageResources.Red;
 		}
-		if (releaseInfo.GetThirdVersionTier() == 2)
+		if (systemChecker.GetThirdVersionTier() == 2)
 		{
 			this.picIisRunning.Image = ImageResources.Green;
 		}
@@ -497,7 +497,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 		}
 		// The fourth tier maps to two marks: 1 turns only picMsDtcRunning green, and 2 turns both
 		// green. A value outside 0 to 2 leaves the designer images in place.
-		switch (releaseInfo.GetFourthVersionTier())
+		switch (systemChecker.GetFourthVersionTier())
 		{
 			case 0:
 				this.picMsDtcRunning.Image = ImageResources.Red;
@@ -514,7 +514,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 		}
 		// At least one of the .NET Framework 4 registry subkeys must be present for this mark to
 		// turn green.
-		if (releaseInfo.HasInstalledComponents())
+		if (systemChecker.HasInstalledComponents())
 		{
 			this.picMsaccessMdac.Image = ImageResources.Green;
 		}
@@ -522,7 +522,7 @@ public sealed class RequirementsForm : System.Windows.Forms.Form
 		{
 			this.picMsaccessMdac.Image = ImageResources.Red;
 		}
-		if (releaseInfo.IsKeyPresent())
+		if (systemChecker.IsKeyPresent())
 		{
 			this.picKeyPresent.Image = ImageResources.Green;
 		}

@@ -79,7 +79,7 @@ internal sealed class ServiceConfigurator
     {
        
         // Only the ServiceName of this controller is used, to pass to OpenService.
-        ServiceController sericeController = new ServiceController(serviceName);
+        ServiceController serviceController = new ServiceController(serviceName);
         // Open the Service Controller
         IntPtr scHandle = OpenSCManager(null, null, (uint)ServiceControllerAccessRights.AllAccess);
         // A zero handle means the call failed, most often because the process lacks administrator
@@ -89,7 +89,7 @@ internal sealed class ServiceConfigurator
             throw new ExternalException("Open Service Manager Error");
         }
         // Open the service
-        IntPtr serviceHandle = OpenService(scHandle, sericeController.ServiceName, (uint)(ServiceAccessRights.QueryConfig | ServiceAccessRights.ChangeConfig));
+        IntPtr serviceHandle = OpenService(scHandle, serviceController.ServiceName, (uint)(ServiceAccessRights.QueryConfig | ServiceAccessRights.ChangeConfig));
         // The manager handle opened above is closed before the error is thrown.
         if (serviceHandle == IntPtr.Zero)
         {
@@ -97,7 +97,7 @@ internal sealed class ServiceConfigurator
             throw new ExternalException("Open Service Error");
         }
         // Change Start Mode
-        bool g = ChangeServiceConfig(
+        bool configChanged = ChangeServiceConfig(
             serviceHandle,                  // handle to service
             0xffffffff,
             (uint)startMode,                // Service start type
@@ -112,7 +112,7 @@ internal sealed class ServiceConfigurator
             );
         // The last Win32 error must be read straight after the failed call, before any other API
         // call can overwrite it.
-        if (g == false)
+        if (configChanged == false)
         {
             int nError = Marshal.GetLastWin32Error();
             Win32Exception win32Exception = new Win32Exception(nError);
