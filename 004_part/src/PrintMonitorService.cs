@@ -3559,16 +3559,16 @@ public sealed class PrintMonitorService : ServiceBase
                     try
                     {
                         MapiSession mapiSender = new MapiSession();
-                        mapiSender.aq(ToAddress);
+                        mapiSender.AddTo(ToAddress);
                         if (CcAddress.Length > 0)
                         {
-                            mapiSender.ar(CcAddress);
+                            mapiSender.AddCc(CcAddress);
                         }
                         if (BccAddress.Length > 0)
                         {
-                            mapiSender.at(BccAddress);
+                            mapiSender.AddBcc(BccAddress);
                         }
-                        mapiSender.ar(MailSubject, strMessage);
+                        mapiSender.SendMailSilently(MailSubject, strMessage);
                         WriteLog(ResourceLookup.et(-1876001399) + ToAddress);
                     }
                     catch (Exception ex)

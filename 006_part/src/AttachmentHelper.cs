@@ -33,20 +33,10 @@ internal sealed class AttachmentHelper
         }
     }
 
-    public static void mh(string message)
-    {
-        WriteLog(message);
-    }
-
-    public static void ak(string message)
-    {
-        WriteLog(message);
-    }
-
     /// <summary>
     /// True when the file exists.
     /// </summary>
-    public static bool ai(string path)
+    public static bool FileExists(string path)
     {
         return File.Exists(path);
     }
@@ -54,7 +44,7 @@ internal sealed class AttachmentHelper
     /// <summary>
     /// True when the folder exists.
     /// </summary>
-    public static bool aj(string path)
+    public static bool DirectoryExists(string path)
     {
         return Directory.Exists(path);
     }
@@ -63,7 +53,7 @@ internal sealed class AttachmentHelper
     /// True when every ';'-separated, non-blank entry of the list is a valid address; an empty
     /// list passes. The two flags are kept as the callers pass them; the check does not use them.
     /// </summary>
-    public static bool ai(string list, bool optionA, bool optionB)
+    public static bool IsValidEmailList(string list, bool optionA, bool optionB)
     {
         foreach (string entry in list.Split(';'))
         {
@@ -92,7 +82,7 @@ internal sealed class AttachmentHelper
     /// First step back from the stored SMTP password: the stored Base64 text of the password
     /// protected for the current user (DPAPI) gives the Base64 text of the plain password.
     /// </summary>
-    public static string al(string storedPassword)
+    public static string UnprotectPassword(string storedPassword)
     {
         if (storedPassword.Length == 0)
             return string.Empty;
@@ -103,13 +93,13 @@ internal sealed class AttachmentHelper
     /// <summary>
     /// Second step: the Base64 text of the plain password gives the password.
     /// </summary>
-    public static string mk(string encodedPassword)
+    public static string DecodePassword(string encodedPassword)
     {
         return Encoding.UTF8.GetString(Convert.FromBase64String(encodedPassword));
     }
 
     /// <summary>
-    /// The inverse of al and mk, as SetupForm stores a password.
+    /// The inverse of UnprotectPassword and DecodePassword, as SetupForm stores a password.
     /// </summary>
     public static string ProtectPassword(string password)
     {
@@ -121,7 +111,7 @@ internal sealed class AttachmentHelper
     /// Opens the folder that holds an existing file; nothing for an empty path, and a failure to
     /// open it is ignored.
     /// </summary>
-    public static void mf(string path)
+    public static void OpenContainingFolder(string path)
     {
         if (string.IsNullOrEmpty(path) || !File.Exists(path))
             return;

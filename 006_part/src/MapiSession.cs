@@ -53,7 +53,7 @@ internal sealed class MapiSession
     /// <summary>
     /// True when Simple MAPI can be loaded and initialized.
     /// </summary>
-    public bool mm()
+    public bool IsAvailable()
     {
         try
         {
@@ -75,7 +75,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Adds a To recipient.
     /// </summary>
-    public void aq(string address)
+    public void AddTo(string address)
     {
         AddRecipient(address, MAPI_TO);
     }
@@ -83,7 +83,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Adds a Cc recipient.
     /// </summary>
-    public void ar(string address)
+    public void AddCc(string address)
     {
         AddRecipient(address, MAPI_CC);
     }
@@ -91,7 +91,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Adds a Bcc recipient.
     /// </summary>
-    public void at(string address)
+    public void AddBcc(string address)
     {
         AddRecipient(address, MAPI_BCC);
     }
@@ -99,7 +99,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Adds an attachment by its full path.
     /// </summary>
-    public void ml(string path)
+    public void AddAttachment(string path)
     {
         files.Add(path);
     }
@@ -107,7 +107,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Hands the message to the mail program, which shows it in its own window.
     /// </summary>
-    public int aq(string subject, string text)
+    public int SendMailWithDialog(string subject, string text)
     {
         return SendMail(subject, text, MAPI_LOGON_UI | MAPI_DIALOG);
     }
@@ -115,7 +115,7 @@ internal sealed class MapiSession
     /// <summary>
     /// Sends the message through the mail program without showing it.
     /// </summary>
-    public int ar(string subject, string text)
+    public int SendMailSilently(string subject, string text)
     {
         return SendMail(subject, text, MAPI_LOGON_UI);
     }
@@ -123,7 +123,7 @@ internal sealed class MapiSession
     /// <summary>
     /// The text of the last MAPI return code.
     /// </summary>
-    public string mn()
+    public string GetLastErrorText()
     {
         return MapiErrors[lastResult];
     }

@@ -93,10 +93,10 @@ internal static class Program
                 // and stop when SMTP is not configured.
                 if (IsSilent || ShowSettingsDialog)
                 {
-                    AttachmentHelper.mh("Outlook is not available, PDEmailSender will send emails using the SMTP server configured in the profile");
+                    AttachmentHelper.WriteLog("Outlook is not available, PDEmailSender will send emails using the SMTP server configured in the profile");
                     if (IsUploadConfigured(true) == false)
                     {
-                        AttachmentHelper.mh("Profile does not include SMTP server settings, działanie PDEmailSender przerwane");
+                        AttachmentHelper.WriteLog("Profile does not include SMTP server settings, działanie PDEmailSender przerwane");
                         ClearSettings();
                         Environment.Exit(0);
                     }
@@ -129,7 +129,7 @@ internal static class Program
                         }
                         else
                         {
-                            AttachmentHelper.mh(".Maksymalizować Outlook i sprawdź, czy nie ma okien dialogowych wyświetlanych przez program Outlook. Ewentualnie włączenie program Outlook w trybie offline");
+                            AttachmentHelper.WriteLog(".Maksymalizować Outlook i sprawdź, czy nie ma okien dialogowych wyświetlanych przez program Outlook. Ewentualnie włączenie program Outlook w trybie offline");
                             MessageBox.Show(".Maksymalizować Outlook i sprawdź, czy nie ma okien dialogowych wyświetlanych przez program Outlook. Ewentualnie włączenie program Outlook w trybie offline","PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             ClearSettings();
                             Environment.Exit(0);
@@ -167,7 +167,7 @@ internal static class Program
                     }
                 }
                 else
-                    AttachmentHelper.ak(".Anulowano wysyłkę wieloadresatową");
+                    AttachmentHelper.WriteLog(".Anulowano wysyłkę wieloadresatową");
             }
             else
             {
@@ -381,7 +381,7 @@ internal static class Program
         MapiSession lotmp = new MapiSession();
         bool by;
 
-        by = lotmp.mm (); 
+        by = lotmp.IsAvailable (); 
 
         lotmp = null;
         return by;
@@ -467,7 +467,7 @@ internal static class Program
                     zip.ArchiveFormat = OutArchiveFormat.Zip;
                 }
 
-                if (AttachmentHelper.ai(@in))
+                if (AttachmentHelper.FileExists(@in))
                 {
                     zip.CompressFiles(by, @in);
                     // The first CompressFiles call creates the archive, and later calls are
@@ -477,7 +477,7 @@ internal static class Program
                 }
                 else 
                 {
-                    AttachmentHelper.mh("Plik \"" + @in + "\"");
+                    AttachmentHelper.WriteLog("Plik \"" + @in + "\"");
                     CompressionErrors += String.Format("Plik {0} nie istnieje\n", @in);
                 }
             
@@ -487,10 +487,10 @@ internal static class Program
                 string @delmaskone = lname + ".par_del";
                 string @delmasktwo = lname + ".tok_del";
                 string @remdirtwo  = lname + ".tok";
-                if (AttachmentHelper.ai(SourceFolder + @"\" + @delmasktwo))
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmasktwo))
                     zip.CompressFiles(by, SourceFolder + @"\" + @delmasktwo);
 
-                if (AttachmentHelper.aj(SourceFolder + @"\" + @remdirtwo))
+                if (AttachmentHelper.DirectoryExists(SourceFolder + @"\" + @remdirtwo))
                 {
                     // PreserveDirectoryRoot stays on only for this one directory, so the ".tok"
                     // folder keeps its own name inside the archive. It is switched off again so
@@ -500,28 +500,28 @@ internal static class Program
                     zip.PreserveDirectoryRoot = false;
                 }
 
-                if (AttachmentHelper.ai(SourceFolder + @"\" + @delmaskone))
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmaskone))
                 {
                     // ParseFileList returns null when the file is missing. That is only safe here
-                    // because ai() has just checked that the file exists.
+                    // because FileExists() has just checked that the file exists.
                     aDel = ParseFileList(SourceFolder + @"\" + @delmaskone);
                     foreach (string del in aDel)
                     {
-                        if (AttachmentHelper.ai(SourceFolder + @"\" + del + ".xla"))
+                        if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".xla"))
                             zip.CompressFiles(by, SourceFolder + @"\" + del + ".xla");
-                        if (AttachmentHelper.ai(SourceFolder + @"\" + del + ".d"))
+                        if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".d"))
                             zip.CompressFiles(by, SourceFolder + @"\" + del + ".d");
                     }
                 }
 
-                if (AttachmentHelper.ai(SourceFolder + @"\" + @delmasktwo))
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmasktwo))
                 {
                     aDel = ParseFileList(SourceFolder + @"\" + @delmasktwo);
                     foreach (string del in aDel)
                     {
-                        if (AttachmentHelper.ai(SourceFolder + @"\" + del + ".xla"))
+                        if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".xla"))
                             zip.CompressFiles(by, SourceFolder + @"\" + del + ".xla");
-                        if (AttachmentHelper.ai(SourceFolder + @"\" + del + ".d"))
+                        if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".d"))
                             zip.CompressFiles(by, SourceFolder + @"\" + del + ".d");
                     }
                 }
@@ -544,7 +544,7 @@ internal static class Program
                         lwz = lwz.Substring (by3+1, lwz.Length-1-by3);
                         if (lwz != String.Empty)
                         {
-                            if (AttachmentHelper.ai(SourceFolder + @"\" + lwz))
+                            if (AttachmentHelper.FileExists(SourceFolder + @"\" + lwz))
                                 FileNames.Add(lwz);
                             else
                                 MissingFilesReport += String.Format("Plik {0} nie istnieje\n", SourceFolder + @"\" + lwz);
@@ -556,7 +556,7 @@ internal static class Program
                 FileNames.Add(lmaskname);
                 // The attachment name is listed even when the file is missing. The missing file is
                 // only reported here and then fails later in AddAttachment.
-                if (!AttachmentHelper.ai(@in)) MissingFilesReport += String.Format("Plik {0} nie istnieje\n", @in);
+                if (!AttachmentHelper.FileExists(@in)) MissingFilesReport += String.Format("Plik {0} nie istnieje\n", @in);
 
                 //jeżeli jest zdefiniowana maska do usunięcia na serwerze docelowym to taki plik też ląduje w mailu
                 String delmask = String.Empty;
@@ -571,7 +571,7 @@ internal static class Program
 
                 if (delmask != String.Empty)
                 {
-                    if (AttachmentHelper.ai(SourceFolder + @"\" + delmask))
+                    if (AttachmentHelper.FileExists(SourceFolder + @"\" + delmask))
                         FileNames.Add(delmask);
                     else
                         MissingFilesReport += String.Format("Plik {0} nie istnieje\n", SourceFolder + @"\" + delmask);
@@ -603,9 +603,9 @@ internal static class Program
     {
         // Each recipient list must pass the helper check before the message is built. A failure
         // stops the send without showing a message here.
-        if (!AttachmentHelper.ai (Hosts, false, false)) return false;
-        if (!AttachmentHelper.ai (Users, false, false)) return false;
-        if (!AttachmentHelper.ai (Passwords, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (Hosts, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (Users, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (Passwords, false, false)) return false;
 
         // Stops only when all three lists (To, Cc and Bcc) are empty; one non-empty list is enough
         // to continue.
@@ -632,9 +632,9 @@ internal static class Program
         Transfer.Username = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpUser);
 
         string ltmp = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpPassword);
-        ltmp = AttachmentHelper.al (ltmp);
+        ltmp = AttachmentHelper.UnprotectPassword (ltmp);
         // The stored SMTP password goes through two helper transformations before it is used.
-        Transfer.Password = AttachmentHelper.mk(ltmp);
+        Transfer.Password = AttachmentHelper.DecodePassword(ltmp);
         Transfer.EnableSsl = (lmtmp.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1" ? true : false);
 
         // The configured SMTP address is used as both the sender and the reply-to address.
@@ -651,7 +651,7 @@ internal static class Program
         {
             if (ArchiveFullPath != String.Empty )
             {
-                if (Transfer.AddAttachment(ArchiveFullPath) == false) AttachmentHelper.mh(Transfer.ErrorMessage);
+                if (Transfer.AddAttachment(ArchiveFullPath) == false) AttachmentHelper.WriteLog(Transfer.ErrorMessage);
             }
             by = CompressionErrors;
         }
@@ -665,7 +665,7 @@ internal static class Program
                     if (Transfer.AddAttachment(@do) == false)
                     {
                         by += String.Format("Plik {0} nie istnieje\n", @as);
-                        AttachmentHelper.mh(Transfer.ErrorMessage);
+                        AttachmentHelper.WriteLog(Transfer.ErrorMessage);
                     }
                 }
 
@@ -699,8 +699,8 @@ internal static class Program
         {
             string @do = String.Format("Wysyłanie nie powiodło się: {0}", Transfer.ErrorMessage);
             string @as = String.Format("Nie można wysłać wiadomości z powodu: {0} --- {1}", Transfer.ErrorMessage, BuildCompletionSummary());
-            AttachmentHelper.mh(@as);
-            AttachmentHelper.ak(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + Transfer.ErrorMessage);
+            AttachmentHelper.WriteLog(@as);
+            AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + Transfer.ErrorMessage);
 
             if (IsSilent == false) MessageBox.Show(@do, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return false;
@@ -756,7 +756,7 @@ internal static class Program
         {
             @in = "Anulowano wysłanie wiadomości";
             @if = ".Anulowano wysyłkę. " + @in;
-            AttachmentHelper.ak(".Anulowano wysyłkę wieloadresatową");
+            AttachmentHelper.WriteLog(".Anulowano wysyłkę wieloadresatową");
         }
         else
         {
@@ -773,7 +773,7 @@ internal static class Program
                     @in = "Przetwarzanie zakończone";
                     @if = string.Format("Wysłano wiadomość do {0} wraz z załącznikami: {1}", by.GetAllRecipients(), @do);
                 }
-                AttachmentHelper.ak(".Prawidłowo zakończono wysyłkę wieloadresatową");
+                AttachmentHelper.WriteLog(".Prawidłowo zakończono wysyłkę wieloadresatową");
             }
             else
             {
@@ -785,10 +785,10 @@ internal static class Program
 
                 @in = String.Format("Wysyłanie nie powiodło się: {0}", lerror);
                 @if = string.Format("Nie można dostarczyć wiadomości do {0} wraz z załącznikami: {1} z powodu: {2}", by.GetAllRecipients(), @do, lerror);
-                AttachmentHelper.ak(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lerror);
+                AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lerror);
             }
         }
-        AttachmentHelper.mh(@if);
+        AttachmentHelper.WriteLog(@if);
 
         if (IsSilent == false)
         {
@@ -819,7 +819,7 @@ internal static class Program
         string by = string.Empty;
         if (UseSingleArchive)
         {
-            if (ArchiveFullPath != string.Empty && AttachmentHelper.ai(ArchiveFullPath))
+            if (ArchiveFullPath != string.Empty && AttachmentHelper.FileExists(ArchiveFullPath))
             {
                 by += "\"" + ArchiveFileName + "\"";
             }
@@ -828,7 +828,7 @@ internal static class Program
         {
             foreach (string @as in FileNames)
             {
-                if (@as != String.Empty && AttachmentHelper.ai(SourceFolder + @"\" + @as) ) 
+                if (@as != String.Empty && AttachmentHelper.FileExists(SourceFolder + @"\" + @as) ) 
                     by += "\"" + @as + "\", ";
             }
             if (by != String.Empty)
@@ -845,7 +845,7 @@ internal static class Program
     /// <returns></returns>
     public static string[] ParseFileList(string @path)
     {
-        if (!(AttachmentHelper.ai(@path))) return null;
+        if (!(AttachmentHelper.FileExists(@path))) return null;
 
         //pobranie oryginalnych nazw plików do usunięcia
         System.Collections.ArrayList lstlist = new System.Collections.ArrayList();
@@ -882,7 +882,7 @@ internal static class Program
 
     public static void OpenArchiveFolder()
     {
-        AttachmentHelper.mf (ArchiveFullPath);
+        AttachmentHelper.OpenContainingFolder (ArchiveFullPath);
     }
 
     /// <summary>
@@ -901,7 +901,7 @@ internal static class Program
         }
         catch (Exception @as)
         {
-            AttachmentHelper.mh("Nie można usunąć pliku " + ArchivePath + " z powodu " + @as.Message);
+            AttachmentHelper.WriteLog("Nie można usunąć pliku " + ArchivePath + " z powodu " + @as.Message);
         }
 
         //załączniki
@@ -913,7 +913,7 @@ internal static class Program
             }
             catch (Exception @as)
             {
-                AttachmentHelper.mh("Nie można usunąć pliku " + @do + " z powodu " + @as.Message);
+                AttachmentHelper.WriteLog("Nie można usunąć pliku " + @do + " z powodu " + @as.Message);
             }
         }
 
@@ -931,7 +931,7 @@ internal static class Program
         if (UseSingleArchive)
         {
             if (ArchiveFullPath != String.Empty) 
-                lotmp.ml(ArchiveFullPath);
+                lotmp.AddAttachment(ArchiveFullPath);
             by = CompressionErrors;
         }
         else
@@ -940,7 +940,7 @@ internal static class Program
             {
                 string lpath = SourceFolder + @"\" + lfile;
                 if (lfile != String.Empty) 
-                    lotmp.ml(lpath);
+                    lotmp.AddAttachment(lpath);
             }
         }
 
@@ -948,18 +948,18 @@ internal static class Program
             by = String.Format(";{0}{1}{0}", "\n", by, "\n");
 
         int loutcode;
-        // Silent and recipient-preset runs take the other MapiSession call, ar, instead of aq.
+        // Silent and recipient-preset runs send without the mail program's window.
         if (IsSilent || ShowSettingsDialog)
-            loutcode = lotmp.ar (RemoteFolder, ResultPrefix + by);
+            loutcode = lotmp.SendMailSilently (RemoteFolder, ResultPrefix + by);
         else
-            loutcode = lotmp.aq(RemoteFolder, ResultPrefix + by);
+            loutcode = lotmp.SendMailWithDialog(RemoteFolder, ResultPrefix + by);
 
         string ltmp = BuildCompletionSummary();
 
         string @do, @as;
         if (loutcode == 0)
         {
-            AttachmentHelper.ak(".Prawidłowo zakończono wysyłkę wieloadresatową");
+            AttachmentHelper.WriteLog(".Prawidłowo zakończono wysyłkę wieloadresatową");
             if (ltmp == string.Empty)
             {
                 @do = "Nie załączono żadnych plików";
@@ -973,11 +973,11 @@ internal static class Program
         }
         else
         {
-            @do = String.Format("Nie można przygotować wiadomości do wysłania z powodu: {0}", lotmp.mn());
+            @do = String.Format("Nie można przygotować wiadomości do wysłania z powodu: {0}", lotmp.GetLastErrorText());
             @as = String.Format("Nie można przygotować wiadomosci do wysłania: {0} --- {1}", @do, ltmp);
-            AttachmentHelper.ak (".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lotmp.mn());
+            AttachmentHelper.WriteLog (".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lotmp.GetLastErrorText());
         }
-        AttachmentHelper.mh(@as);
+        AttachmentHelper.WriteLog(@as);
 
         lotmp = null;
     }
@@ -996,15 +996,15 @@ internal static class Program
             {
                if (by == 0)
                {
-                   @do.aq (@in[@is].Trim ());
+                   @do.AddTo (@in[@is].Trim ());
                }
                if (by == 1)
                {
-                   @do.ar (@in[@is].Trim ());
+                   @do.AddCc (@in[@is].Trim ());
                }
                if (by == 2)
                {
-                   @do.at (@in[@is].Trim ());
+                   @do.AddBcc (@in[@is].Trim ());
                }
             }
         }

@@ -140,7 +140,7 @@ public sealed partial class SetupForm : System.Windows.Forms.Form
         txtPort.Text = settings.GetValue(RegistrySettings.SettingKey.SmtpPort);
         txtAddress.Text = settings.GetValue(RegistrySettings.SettingKey.SmtpAddress);
         txtUser.Text = settings.GetValue(RegistrySettings.SettingKey.SmtpUser);
-        txtPassword.Text = AttachmentHelper.mk(AttachmentHelper.al(settings.GetValue(RegistrySettings.SettingKey.SmtpPassword)));
+        txtPassword.Text = AttachmentHelper.DecodePassword(AttachmentHelper.UnprotectPassword(settings.GetValue(RegistrySettings.SettingKey.SmtpPassword)));
         chkSsl.Checked = settings.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1";
     }
 
