@@ -103,28 +103,28 @@ internal static class Program
                 }
                 else
                 {
-                    bool by = false;
-                    string @as = "Microsoft Outlook is not available, PDEmailSender could send emails using the SMTP server configured in the profile.\nDo you wish to continue?";
+                    bool configured = false;
+                    string question = "Microsoft Outlook is not available, PDEmailSender could send emails using the SMTP server configured in the profile.\nDo you wish to continue?";
 
                     // Repeats until SMTP is configured or the user answers No. After the setup
                     // form closes, the question asks whether to show the SMTP settings again.
-                    while (by == false)
+                    while (configured == false)
                     {
-                        DialogResult @do = MessageBox.Show(@as, "PD Email Sender", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                        if (@do == DialogResult.Yes)
+                        DialogResult answer = MessageBox.Show(question, "PD Email Sender", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                        if (answer == DialogResult.Yes)
                         {
                             if (IsUploadConfigured(true) == true)
-                                by = true;
+                                configured = true;
                             else
                             {
-                                SetupForm ltmp = new SetupForm();
-                                Application.Run(ltmp);
+                                SetupForm setupForm = new SetupForm();
+                                Application.Run(setupForm);
                                 // Passing false suppresses the missing-server message box, because
                                 // the user has just seen the settings form.
                                 if (IsUploadConfigured(false) == true)
-                                    by = true;
+                                    configured = true;
 
-                                @as = "SMTP server is not configured, PDEmailSender cannot continue sending.\nDo you want to display SMTP configuration window?";
+                                question = "SMTP server is not configured, PDEmailSender cannot continue sending.\nDo you want to display SMTP configuration window?";
                             }
                         }
                         else
@@ -142,17 +142,17 @@ internal static class Program
 
             if (ShowSettingsDialog)
             {
-                LogonForm ftmp = new LogonForm();
-                ftmp.Server  = Hosts;
-                ftmp.Username  = Users;
-                ftmp.Password = Passwords;
+                LogonForm recipientsForm = new LogonForm();
+                recipientsForm.Server  = Hosts;
+                recipientsForm.Username  = Users;
+                recipientsForm.Password = Passwords;
 
-                Application.Run(ftmp);
-                if (ftmp.DialogResult == DialogResult.OK)
+                Application.Run(recipientsForm);
+                if (recipientsForm.DialogResult == DialogResult.OK)
                 {
-                    Hosts = ftmp.Server ;
-                    Users = ftmp.Username ;
-                    Passwords = ftmp.Password;
+                    Hosts = recipientsForm.Server ;
+                    Users = recipientsForm.Username ;
+                    Passwords = recipientsForm.Password;
 
                     if (ArchiveState == ArchiveStatus.quick) ReportArchiveResult();
 
@@ -203,30 +203,30 @@ internal static class Program
 
         if (CurrentMode == RunMode.silent)
         {
-            BackgroundTaskRunner lrtmp = new BackgroundTaskRunner();
-            bool by = false;
+            BackgroundTaskRunner runner = new BackgroundTaskRunner();
+            bool enableSsl = false;
             // Silent mode expects at least 6 arguments; argument index 5 equal to "1" enables the
             // flag. An optional seventh argument replaces argument 3 as the last value passed to
             // Start.
-            if (Environment.GetCommandLineArgs()[5] == "1") by = true;
+            if (Environment.GetCommandLineArgs()[5] == "1") enableSsl = true;
             try
             {
-                string @as;
+                string address;
                 
                 if (Environment.GetCommandLineArgs().Length >= 7)
                 {
-                    @as = Environment.GetCommandLineArgs()[6];
+                    address = Environment.GetCommandLineArgs()[6];
                 }
                 else
                 {
-                    @as = Environment.GetCommandLineArgs()[3];
+                    address = Environment.GetCommandLineArgs()[3];
                 }
 
-                lrtmp.Start(Environment.GetCommandLineArgs()[1],
+                runner.Start(Environment.GetCommandLineArgs()[1],
                          Environment.GetCommandLineArgs()[2],
                          Environment.GetCommandLineArgs()[3],
                          Environment.GetCommandLineArgs()[4],
-                         by, @as);
+                         enableSsl, address);
             }
             catch (Exception ex)
             {
@@ -273,62 +273,62 @@ internal static class Program
         // before anything else runs.
         if (CurrentMode != RunMode.silent)
         {
-            RegistrySettings lmtmp = new RegistrySettings();
-            lmtmp.SubKeyPath = Environment.GetCommandLineArgs()[1];
-            if (lmtmp.SubKeyExists(lmtmp.SubKeyPath) == false)
+            RegistrySettings settings = new RegistrySettings();
+            settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
+            if (settings.SubKeyExists(settings.SubKeyPath) == false)
             {
-                MessageBox.Show("Plik XML zawierający profil połączenia " + lmtmp.SubKeyPath, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                lmtmp = null;
+                MessageBox.Show("Plik XML zawierający profil połączenia " + settings.SubKeyPath, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                settings = null;
                 return false;
             }
-            lmtmp = null;
+            settings = null;
         }
         return true;
     }
 
     public static void LoadConfiguration()
     {
-        RegistrySettings lmtmp = new RegistrySettings();
+        RegistrySettings settings = new RegistrySettings();
 
         if (CurrentMode == RunMode.multiple)
         {
-            lmtmp.SubKeyPath = Environment.GetCommandLineArgs()[1];
-            ArchivePath = lmtmp.GetValue(RegistrySettings.SettingKey.ArchivePath);
+            settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
+            ArchivePath = settings.GetValue(RegistrySettings.SettingKey.ArchivePath);
             // Convert.ToInt16 throws on an empty or non-numeric value, and on values outside the
             // Int16 range.
-            ArchiveCount = Convert.ToInt16(lmtmp.GetValue(RegistrySettings.SettingKey.FileCount));
+            ArchiveCount = Convert.ToInt16(settings.GetValue(RegistrySettings.SettingKey.FileCount));
 
             // Send options are read from a subkey of the referenced profile, not from the job key
             // itself.
-            lmtmp.SubKeyPath = lmtmp.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
-            if (Convert.ToInt32(lmtmp.GetValue(RegistrySettings.SettingKey.SendMode)) == 0) ArchiveState = ArchiveStatus.quick;
-            if (Convert.ToInt32(lmtmp.GetValue(RegistrySettings.SettingKey.SendMode)) == 1) ArchiveState = ArchiveStatus.send;
+            settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
+            if (Convert.ToInt32(settings.GetValue(RegistrySettings.SettingKey.SendMode)) == 0) ArchiveState = ArchiveStatus.quick;
+            if (Convert.ToInt32(settings.GetValue(RegistrySettings.SettingKey.SendMode)) == 1) ArchiveState = ArchiveStatus.send;
         }
 
         if (CurrentMode == RunMode.single)
         {
-            lmtmp.SubKeyPath = Environment.GetCommandLineArgs()[1] + "\\" + RegistrySettings.ValueNames[1];
+            settings.SubKeyPath = Environment.GetCommandLineArgs()[1] + "\\" + RegistrySettings.ValueNames[1];
         }
 
-        IsSilent = (lmtmp.GetValue(RegistrySettings.SettingKey.Silent) == "1" ? true : false);
-        ShowSettingsDialog = (lmtmp.GetValue(RegistrySettings.SettingKey.ShowRecipients) == "1" ? true : false);
+        IsSilent = (settings.GetValue(RegistrySettings.SettingKey.Silent) == "1" ? true : false);
+        ShowSettingsDialog = (settings.GetValue(RegistrySettings.SettingKey.ShowRecipients) == "1" ? true : false);
 
-        UseSecureConnection = (lmtmp.GetValue(RegistrySettings.SettingKey.SecureConnection) == "1" ? true : false);
-        LocalFolder = lmtmp.GetValue(RegistrySettings.SettingKey.LocalFolder);
+        UseSecureConnection = (settings.GetValue(RegistrySettings.SettingKey.SecureConnection) == "1" ? true : false);
+        LocalFolder = settings.GetValue(RegistrySettings.SettingKey.LocalFolder);
         // Forward slashes are normalised and doubled backslashes collapsed before environment
         // variables such as %TEMP% are expanded.
         LocalFolder = Environment.ExpandEnvironmentVariables(LocalFolder.Replace("/", "\\").Replace("\\\\", "\\"));
 
-        KeepLocalCopy = (lmtmp.GetValue(RegistrySettings.SettingKey.KeepLocalCopy) == "1" ? true : false);
-        TempFolder = lmtmp.GetValue(RegistrySettings.SettingKey.TempFolder);
+        KeepLocalCopy = (settings.GetValue(RegistrySettings.SettingKey.KeepLocalCopy) == "1" ? true : false);
+        TempFolder = settings.GetValue(RegistrySettings.SettingKey.TempFolder);
         TempFolder = Environment.ExpandEnvironmentVariables(TempFolder.Replace("/", "\\").Replace("\\\\", "\\"));
 
-        DeleteLocalFiles = (lmtmp.GetValue(RegistrySettings.SettingKey.DeleteLocalFiles) == "1" ? true : false);
-        NotifyOnFinish = (lmtmp.GetValue(RegistrySettings.SettingKey.NotifyOnFinish) == "1" ? true : false);
+        DeleteLocalFiles = (settings.GetValue(RegistrySettings.SettingKey.DeleteLocalFiles) == "1" ? true : false);
+        NotifyOnFinish = (settings.GetValue(RegistrySettings.SettingKey.NotifyOnFinish) == "1" ? true : false);
 
-        DeleteTempFilesAfter = (lmtmp.GetValue(RegistrySettings.SettingKey.DeleteTempFiles) == "1" ? true : false);
+        DeleteTempFilesAfter = (settings.GetValue(RegistrySettings.SettingKey.DeleteTempFiles) == "1" ? true : false);
 
-        lmtmp = null;
+        settings = null;
     }
 
     /// <summary>
@@ -338,31 +338,31 @@ internal static class Program
     /// </summary>
     static void LoadMessageSettings()
     {
-        RegistrySettings lmtmp = new RegistrySettings();
-        lmtmp.SubKeyPath = Environment.GetCommandLineArgs()[1];
-        PrepareAttachments(lmtmp);
+        RegistrySettings settings = new RegistrySettings();
+        settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
+        PrepareAttachments(settings);
 
-        lmtmp.SubKeyPath = lmtmp.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
+        settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
 
         if (IsSilent || ShowSettingsDialog)
         {
-            RemoteBase = lmtmp.GetValue(RegistrySettings.SettingKey.FromName);
-            Hosts = lmtmp.GetValue(RegistrySettings.SettingKey.To);
-            Users = lmtmp.GetValue(RegistrySettings.SettingKey.Cc);
-            Passwords = lmtmp.GetValue(RegistrySettings.SettingKey.Bcc);
-            RemoteFolder = lmtmp.GetValue(RegistrySettings.SettingKey.Subject);
-            ResultPrefix = lmtmp.GetValue(RegistrySettings.SettingKey.Body);
+            RemoteBase = settings.GetValue(RegistrySettings.SettingKey.FromName);
+            Hosts = settings.GetValue(RegistrySettings.SettingKey.To);
+            Users = settings.GetValue(RegistrySettings.SettingKey.Cc);
+            Passwords = settings.GetValue(RegistrySettings.SettingKey.Bcc);
+            RemoteFolder = settings.GetValue(RegistrySettings.SettingKey.Subject);
+            ResultPrefix = settings.GetValue(RegistrySettings.SettingKey.Body);
         }
         else
         {
             if (ArchiveState == ArchiveStatus.send)
             {
-                RemoteBase = lmtmp.GetValue(RegistrySettings.SettingKey.LastFromName);
-                Hosts = lmtmp.GetValue(RegistrySettings.SettingKey.LastTo);
-                Users = lmtmp.GetValue(RegistrySettings.SettingKey.LastCc);
-                Passwords = lmtmp.GetValue(RegistrySettings.SettingKey.LastBcc);
-                RemoteFolder = lmtmp.GetValue(RegistrySettings.SettingKey.LastSubject);
-                ResultPrefix = lmtmp.GetValue(RegistrySettings.SettingKey.LastBody);
+                RemoteBase = settings.GetValue(RegistrySettings.SettingKey.LastFromName);
+                Hosts = settings.GetValue(RegistrySettings.SettingKey.LastTo);
+                Users = settings.GetValue(RegistrySettings.SettingKey.LastCc);
+                Passwords = settings.GetValue(RegistrySettings.SettingKey.LastBcc);
+                RemoteFolder = settings.GetValue(RegistrySettings.SettingKey.LastSubject);
+                ResultPrefix = settings.GetValue(RegistrySettings.SettingKey.LastBody);
             }
             else
             {
@@ -378,16 +378,16 @@ internal static class Program
 
     static bool IsOutlookAvailable()
     {
-        MapiSession lotmp = new MapiSession();
-        bool by;
+        MapiSession mapi = new MapiSession();
+        bool available;
 
-        by = lotmp.IsAvailable (); 
+        available = mapi.IsAvailable (); 
 
-        lotmp = null;
-        return by;
+        mapi = null;
+        return available;
     }
 
-    static void PrepareAttachments(RegistrySettings @do)
+    static void PrepareAttachments(RegistrySettings settings)
     {
         // Clears the list, so a repeated call does not add the same attachments twice.
         FileNames.Clear();
@@ -399,27 +399,27 @@ internal static class Program
         zip.ArchiveFormat  = OutArchiveFormat.Zip;
 
 
-        FormatCode = Convert.ToInt16(@do.GetValue(RegistrySettings.SettingKey.Format));
+        FormatCode = Convert.ToInt16(settings.GetValue(RegistrySettings.SettingKey.Format));
         // FormatCode 37, or more than 3 files, packs every file into one archive instead of
         // attaching them separately. The value is fixed before the loop and used for every item.
         UseSingleArchive = (FormatCode == 37 | ArchiveCount > 3);
 
-        string ltmp = String.Empty ;
-        string by   = String.Empty;
+        string archiveName = String.Empty ;
+        string archivePath   = String.Empty;
         MissingFilesReport = String.Empty;
         CompressionErrors = String.Empty;
 
-        for (int @as = 1; @as <= ArchiveCount; @as++)
+        for (int index = 1; index <= ArchiveCount; index++)
         {
-            @do.ProfileIndex = @as;
+            settings.ProfileIndex = index;
 
-            String @in = @do.GetValue(RegistrySettings.SettingKey.FilePath);
-            int by2 = @in.LastIndexOf("\\");
+            String filePath = settings.GetValue(RegistrySettings.SettingKey.FilePath);
+            int lastSlash = filePath.LastIndexOf("\\");
             // Assumes the stored path contains a backslash. Without one, LastIndexOf returns -1
             // and Substring throws.
-            SourceFolder = @in.Substring(0, by2);
+            SourceFolder = filePath.Substring(0, lastSlash);
 
-            string lmaskname = @in.Substring(by2 + 1, @in.Length - (by2 + 1));
+            string lmaskname = filePath.Substring(lastSlash + 1, filePath.Length - (lastSlash + 1));
             // Drops the last 4 characters, which assumes a three-letter extension such as ".xml".
             // A shorter name makes Substring throw.
             string lname = lmaskname.Substring(0, lmaskname.Length - 4);
@@ -435,31 +435,31 @@ internal static class Program
                 {
                     if (ArchiveCount == 1)
                     {
-                        ltmp = lname + ".7z";
+                        archiveName = lname + ".7z";
                     }
                     else
                     {
-                        by2 = lname.LastIndexOf(@"\");
-                        string fld = lname.Substring(by2, lname.Length - by2);
-                        ltmp = lname.Substring(0, by2-7) + @"\maska" + fld + ".7z";
+                        lastSlash = lname.LastIndexOf(@"\");
+                        string fld = lname.Substring(lastSlash, lname.Length - lastSlash);
+                        archiveName = lname.Substring(0, lastSlash-7) + @"\maska" + fld + ".7z";
                     }
                 }
                 else
                 {
                     if (ArchiveCount == 1)
                     {
-                        ltmp = lname + ".7z";
+                        archiveName = lname + ".7z";
                     }
                     else
                     {
                         // With several files the last 6 characters of the name are cut off, so
                         // every item maps to the same archive name. Example: "report_000001" gives
                         // "report.7z".
-                        ltmp = lname.Substring(0, lname.Length-6) + ".7z";
+                        archiveName = lname.Substring(0, lname.Length-6) + ".7z";
                     }
                 }
 
-                by = System.IO.Path.GetTempPath() + ltmp;
+                archivePath = System.IO.Path.GetTempPath() + archiveName;
 
                 if (zip == null)
                 {
@@ -467,9 +467,9 @@ internal static class Program
                     zip.ArchiveFormat = OutArchiveFormat.Zip;
                 }
 
-                if (AttachmentHelper.FileExists(@in))
+                if (AttachmentHelper.FileExists(filePath))
                 {
-                    zip.CompressFiles(by, @in);
+                    zip.CompressFiles(archivePath, filePath);
                     // The first CompressFiles call creates the archive, and later calls are
                     // appended to it. Because of that, a missing first file does not stop the
                     // following files from being archived.
@@ -477,52 +477,52 @@ internal static class Program
                 }
                 else 
                 {
-                    AttachmentHelper.WriteLog("Plik \"" + @in + "\"");
-                    CompressionErrors += String.Format("Plik {0} nie istnieje\n", @in);
+                    AttachmentHelper.WriteLog("Plik \"" + filePath + "\"");
+                    CompressionErrors += String.Format("Plik {0} nie istnieje\n", filePath);
                 }
             
 
             if (FormatCode == 37)
              {
-                string @delmaskone = lname + ".par_del";
-                string @delmasktwo = lname + ".tok_del";
-                string @remdirtwo  = lname + ".tok";
-                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmasktwo))
-                    zip.CompressFiles(by, SourceFolder + @"\" + @delmasktwo);
+                string delmaskone = lname + ".par_del";
+                string delmasktwo = lname + ".tok_del";
+                string remdirtwo  = lname + ".tok";
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + delmasktwo))
+                    zip.CompressFiles(archivePath, SourceFolder + @"\" + delmasktwo);
 
-                if (AttachmentHelper.DirectoryExists(SourceFolder + @"\" + @remdirtwo))
+                if (AttachmentHelper.DirectoryExists(SourceFolder + @"\" + remdirtwo))
                 {
                     // PreserveDirectoryRoot stays on only for this one directory, so the ".tok"
                     // folder keeps its own name inside the archive. It is switched off again so
                     // later files are not affected.
                     zip.PreserveDirectoryRoot = true;
-                    zip.CompressDirectory(SourceFolder + @"\" + @remdirtwo, by);
+                    zip.CompressDirectory(SourceFolder + @"\" + remdirtwo, archivePath);
                     zip.PreserveDirectoryRoot = false;
                 }
 
-                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmaskone))
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + delmaskone))
                 {
                     // ParseFileList returns null when the file is missing. That is only safe here
                     // because FileExists() has just checked that the file exists.
-                    aDel = ParseFileList(SourceFolder + @"\" + @delmaskone);
+                    aDel = ParseFileList(SourceFolder + @"\" + delmaskone);
                     foreach (string del in aDel)
                     {
                         if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".xla"))
-                            zip.CompressFiles(by, SourceFolder + @"\" + del + ".xla");
+                            zip.CompressFiles(archivePath, SourceFolder + @"\" + del + ".xla");
                         if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".d"))
-                            zip.CompressFiles(by, SourceFolder + @"\" + del + ".d");
+                            zip.CompressFiles(archivePath, SourceFolder + @"\" + del + ".d");
                     }
                 }
 
-                if (AttachmentHelper.FileExists(SourceFolder + @"\" + @delmasktwo))
+                if (AttachmentHelper.FileExists(SourceFolder + @"\" + delmasktwo))
                 {
-                    aDel = ParseFileList(SourceFolder + @"\" + @delmasktwo);
+                    aDel = ParseFileList(SourceFolder + @"\" + delmasktwo);
                     foreach (string del in aDel)
                     {
                         if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".xla"))
-                            zip.CompressFiles(by, SourceFolder + @"\" + del + ".xla");
+                            zip.CompressFiles(archivePath, SourceFolder + @"\" + del + ".xla");
                         if (AttachmentHelper.FileExists(SourceFolder + @"\" + del + ".d"))
-                            zip.CompressFiles(by, SourceFolder + @"\" + del + ".d");
+                            zip.CompressFiles(archivePath, SourceFolder + @"\" + del + ".d");
                     }
                 }
              }
@@ -535,13 +535,13 @@ internal static class Program
                 {
                     // The instruction file is attached only once, while the first item is
                     // processed, even when there are several items.
-                    if (@as == 1)
+                    if (index == 1)
                     {
-                        string lwz = @do.GetValue(RegistrySettings.SettingKey.InstructionFile);
-                        int by3 = lwz.LastIndexOf("\\");
+                        string lwz = settings.GetValue(RegistrySettings.SettingKey.InstructionFile);
+                        int instructionSlash = lwz.LastIndexOf("\\");
                         // Keeps only the file name. When the stored value is empty, LastIndexOf is
                         // -1 and the result stays empty, so the check below skips it.
-                        lwz = lwz.Substring (by3+1, lwz.Length-1-by3);
+                        lwz = lwz.Substring (instructionSlash+1, lwz.Length-1-instructionSlash);
                         if (lwz != String.Empty)
                         {
                             if (AttachmentHelper.FileExists(SourceFolder + @"\" + lwz))
@@ -556,7 +556,7 @@ internal static class Program
                 FileNames.Add(lmaskname);
                 // The attachment name is listed even when the file is missing. The missing file is
                 // only reported here and then fails later in AddAttachment.
-                if (!AttachmentHelper.FileExists(@in)) MissingFilesReport += String.Format("Plik {0} nie istnieje\n", @in);
+                if (!AttachmentHelper.FileExists(filePath)) MissingFilesReport += String.Format("Plik {0} nie istnieje\n", filePath);
 
                 //jeżeli jest zdefiniowana maska do usunięcia na serwerze docelowym to taki plik też ląduje w mailu
                 String delmask = String.Empty;
@@ -581,9 +581,9 @@ internal static class Program
 
         if (UseSingleArchive)
         {
-            ArchiveFileName = ltmp;
-            ArchiveFullPath = by;
-            FileNames.Add(ltmp);
+            ArchiveFileName = archiveName;
+            ArchiveFullPath = archivePath;
+            FileNames.Add(archiveName);
 
             // Missing files only produce a warning. The archive, possibly incomplete, is still
             // attached.
@@ -619,23 +619,23 @@ internal static class Program
         {
             return false;
         }
-        RegistrySettings lmtmp = new RegistrySettings();
-        lmtmp.SubKeyPath = Environment.GetCommandLineArgs()[1];
-        lmtmp.SubKeyPath = lmtmp.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
+        RegistrySettings settings = new RegistrySettings();
+        settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
+        settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
 
         Transfer = new SmtpMailSender();
         Transfer.AddSentHandler(OnWorkerCompleted);
 
-        Transfer.Host = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpHost);
-        Transfer.Port = Convert.ToInt32(lmtmp.GetValue(RegistrySettings.SettingKey.SmtpPort));
-        Transfer.ReplyTo = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpAddress);
-        Transfer.Username = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpUser);
+        Transfer.Host = settings.GetValue(RegistrySettings.SettingKey.SmtpHost);
+        Transfer.Port = Convert.ToInt32(settings.GetValue(RegistrySettings.SettingKey.SmtpPort));
+        Transfer.ReplyTo = settings.GetValue(RegistrySettings.SettingKey.SmtpAddress);
+        Transfer.Username = settings.GetValue(RegistrySettings.SettingKey.SmtpUser);
 
-        string ltmp = lmtmp.GetValue(RegistrySettings.SettingKey.SmtpPassword);
-        ltmp = AttachmentHelper.UnprotectPassword (ltmp);
+        string password = settings.GetValue(RegistrySettings.SettingKey.SmtpPassword);
+        password = AttachmentHelper.UnprotectPassword (password);
         // The stored SMTP password goes through two helper transformations before it is used.
-        Transfer.Password = AttachmentHelper.DecodePassword(ltmp);
-        Transfer.EnableSsl = (lmtmp.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1" ? true : false);
+        Transfer.Password = AttachmentHelper.DecodePassword(password);
+        Transfer.EnableSsl = (settings.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1" ? true : false);
 
         // The configured SMTP address is used as both the sender and the reply-to address.
         Transfer.FromAddress = Transfer.ReplyTo;
@@ -646,25 +646,25 @@ internal static class Program
         ApplyTransferEntries(ref Transfer, 1, Users);
         ApplyTransferEntries(ref Transfer, 2, Passwords);
 
-        string by = String.Empty;
+        string missingFiles = String.Empty;
         if (UseSingleArchive)
         {
             if (ArchiveFullPath != String.Empty )
             {
                 if (Transfer.AddAttachment(ArchiveFullPath) == false) AttachmentHelper.WriteLog(Transfer.ErrorMessage);
             }
-            by = CompressionErrors;
+            missingFiles = CompressionErrors;
         }
         else
         {
-            foreach (string @as in FileNames)
+            foreach (string fileName in FileNames)
             {
-                string @do = SourceFolder + @"\" + @as;
-                if (@as != String.Empty)
+                string filePath = SourceFolder + @"\" + fileName;
+                if (fileName != String.Empty)
                 {
-                    if (Transfer.AddAttachment(@do) == false)
+                    if (Transfer.AddAttachment(filePath) == false)
                     {
-                        by += String.Format("Plik {0} nie istnieje\n", @as);
+                        missingFiles += String.Format("Plik {0} nie istnieje\n", fileName);
                         AttachmentHelper.WriteLog(Transfer.ErrorMessage);
                     }
                 }
@@ -672,37 +672,37 @@ internal static class Program
             }
         }
         // Missing-file notes are appended to the body, set off by ";" and blank lines.
-        if (by != String.Empty)
-            by = String.Format(";{0}{1}{0}", "\n", by, "\n");
+        if (missingFiles != String.Empty)
+            missingFiles = String.Format(";{0}{1}{0}", "\n", missingFiles, "\n");
 
         Transfer.Subject = RemoteFolder;
-        Transfer.Body = ResultPrefix + by;
+        Transfer.Body = ResultPrefix + missingFiles;
 
         // Only interactive runs remember the recipients and texts, which later interactive send
         // runs load as the "Last" values.
         if (!IsSilent)
         {
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastFromName, RemoteBase);
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastTo, Hosts);
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastCc, Users);
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastBcc, Passwords);
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastSubject, RemoteFolder);
-            lmtmp.SetValue(RegistrySettings.SettingKey.LastBody, ResultPrefix);
+            settings.SetValue(RegistrySettings.SettingKey.LastFromName, RemoteBase);
+            settings.SetValue(RegistrySettings.SettingKey.LastTo, Hosts);
+            settings.SetValue(RegistrySettings.SettingKey.LastCc, Users);
+            settings.SetValue(RegistrySettings.SettingKey.LastBcc, Passwords);
+            settings.SetValue(RegistrySettings.SettingKey.LastSubject, RemoteFolder);
+            settings.SetValue(RegistrySettings.SettingKey.LastBody, ResultPrefix);
         }
 
-        lmtmp = null;
+        settings = null;
 
         #region PDEmailSender
         // A false result here means the send could not start; delivery results arrive in
         // OnWorkerCompleted.
         if (Transfer.Send() == false)
         {
-            string @do = String.Format("Wysyłanie nie powiodło się: {0}", Transfer.ErrorMessage);
-            string @as = String.Format("Nie można wysłać wiadomości z powodu: {0} --- {1}", Transfer.ErrorMessage, BuildCompletionSummary());
-            AttachmentHelper.WriteLog(@as);
+            string message = String.Format("Wysyłanie nie powiodło się: {0}", Transfer.ErrorMessage);
+            string logMessage = String.Format("Nie można wysłać wiadomości z powodu: {0} --- {1}", Transfer.ErrorMessage, BuildCompletionSummary());
+            AttachmentHelper.WriteLog(logMessage);
             AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + Transfer.ErrorMessage);
 
-            if (IsSilent == false) MessageBox.Show(@do, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            if (IsSilent == false) MessageBox.Show(message, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return false;
         }
         return true;
@@ -713,29 +713,29 @@ internal static class Program
     /// True when the profile names an SMTP host. The parameter only controls whether a missing host
     /// is shown to the user, and silent or recipient-preset runs never show it.
     /// </summary>
-    public static bool IsUploadConfigured(bool @do)
+    public static bool IsUploadConfigured(bool showMessage)
     {
         //sprawdzenie ustawień serwera pocztowego w profilu
 
-        RegistrySettings @as = new RegistrySettings();
-        @as.SubKeyPath = Environment.GetCommandLineArgs()[1];
-        @as.SubKeyPath = @as.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
+        RegistrySettings settings = new RegistrySettings();
+        settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
+        settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
 
-        if (@as.GetValue(RegistrySettings.SettingKey.SmtpHost) == string.Empty)
+        if (settings.GetValue(RegistrySettings.SettingKey.SmtpHost) == string.Empty)
         {
             if (!IsSilent)
             {
-                if (@do && !ShowSettingsDialog)
+                if (showMessage && !ShowSettingsDialog)
                 {
                     MessageBox.Show("W profilu połączeniowym nie jest ustawiony adres serwera pocztowego wykorzystywany do bezpośredniej wysyłki wiadomości.", "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
-            @as = null;
+            settings = null;
             return false;
         }
         else
         {
-            @as = null;
+            settings = null;
             return true;
         }
     }
@@ -744,18 +744,18 @@ internal static class Program
     /// Runs when the asynchronous send finishes. It logs the outcome, shows it when the run is
     /// interactive, and always clears IsBusy last so the pump loop can end.
     /// </summary>
-    public static void OnWorkerCompleted(object @as, MailSentEventArgs by)
+    public static void OnWorkerCompleted(object sender, MailSentEventArgs e)
     {
-        string @do = BuildCompletionSummary();
-        String @in, @if;
-        bool @is = by.GetCompletedArgs().Cancelled;
-        WorkSucceeded = (by.GetCompletedArgs().Error == null) && !@is;
+        string summary = BuildCompletionSummary();
+        String message, logMessage;
+        bool cancelled = e.GetCompletedArgs().Cancelled;
+        WorkSucceeded = (e.GetCompletedArgs().Error == null) && !cancelled;
 
 
-        if (@is)
+        if (cancelled)
         {
-            @in = "Anulowano wysłanie wiadomości";
-            @if = ".Anulowano wysyłkę. " + @in;
+            message = "Anulowano wysłanie wiadomości";
+            logMessage = ".Anulowano wysyłkę. " + message;
             AttachmentHelper.WriteLog(".Anulowano wysyłkę wieloadresatową");
         }
         else
@@ -763,38 +763,38 @@ internal static class Program
             if (WorkSucceeded)
             {
                 // A successful send with no existing attachments is logged as cancelled.
-                if (@do == string.Empty)
+                if (summary == string.Empty)
                 {
-                    @in = "Nie załączono żadnych plików";
-                    @if = ".Anulowano wysyłkę. " + @in;
+                    message = "Nie załączono żadnych plików";
+                    logMessage = ".Anulowano wysyłkę. " + message;
                 }
                 else
                 {
-                    @in = "Przetwarzanie zakończone";
-                    @if = string.Format("Wysłano wiadomość do {0} wraz z załącznikami: {1}", by.GetAllRecipients(), @do);
+                    message = "Przetwarzanie zakończone";
+                    logMessage = string.Format("Wysłano wiadomość do {0} wraz z załącznikami: {1}", e.GetAllRecipients(), summary);
                 }
                 AttachmentHelper.WriteLog(".Prawidłowo zakończono wysyłkę wieloadresatową");
             }
             else
             {
-                string lerror = by.GetCompletedArgs().Error.Message;
+                string lerror = e.GetCompletedArgs().Error.Message;
                 // Keeps only the outer error text, before any nested "--->" part.
                 int lpos = lerror.IndexOf("--->");
                 if (lpos > 0)
                     lerror = lerror.Substring(0 , lpos);
 
-                @in = String.Format("Wysyłanie nie powiodło się: {0}", lerror);
-                @if = string.Format("Nie można dostarczyć wiadomości do {0} wraz z załącznikami: {1} z powodu: {2}", by.GetAllRecipients(), @do, lerror);
+                message = String.Format("Wysyłanie nie powiodło się: {0}", lerror);
+                logMessage = string.Format("Nie można dostarczyć wiadomości do {0} wraz z załącznikami: {1} z powodu: {2}", e.GetAllRecipients(), summary, lerror);
                 AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lerror);
             }
         }
-        AttachmentHelper.WriteLog(@if);
+        AttachmentHelper.WriteLog(logMessage);
 
         if (IsSilent == false)
         {
             // With preset recipients, only errors are shown; success is only logged.
-            if ((ShowSettingsDialog == false) || (ShowSettingsDialog == true && by.GetCompletedArgs().Error != null) )
-                MessageBox.Show(@in, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            if ((ShowSettingsDialog == false) || (ShowSettingsDialog == true && e.GetCompletedArgs().Error != null) )
+                MessageBox.Show(message, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
         IsBusy = false;
@@ -816,26 +816,26 @@ internal static class Program
     /// </summary>
     public static string BuildCompletionSummary()
     {
-        string by = string.Empty;
+        string summary = string.Empty;
         if (UseSingleArchive)
         {
             if (ArchiveFullPath != string.Empty && AttachmentHelper.FileExists(ArchiveFullPath))
             {
-                by += "\"" + ArchiveFileName + "\"";
+                summary += "\"" + ArchiveFileName + "\"";
             }
         }
         else
         {
-            foreach (string @as in FileNames)
+            foreach (string fileName in FileNames)
             {
-                if (@as != String.Empty && AttachmentHelper.FileExists(SourceFolder + @"\" + @as) ) 
-                    by += "\"" + @as + "\", ";
+                if (fileName != String.Empty && AttachmentHelper.FileExists(SourceFolder + @"\" + fileName) ) 
+                    summary += "\"" + fileName + "\", ";
             }
-            if (by != String.Empty)
-                by = by.Substring(0, by.Length - 2);
+            if (summary != String.Empty)
+                summary = summary.Substring(0, summary.Length - 2);
         }
 
-        return by;
+        return summary;
     }
 
     /// <summary>
@@ -843,13 +843,13 @@ internal static class Program
     /// </summary>
     /// <param name="path"> pełna ścieżka do pliku </param>
     /// <returns></returns>
-    public static string[] ParseFileList(string @path)
+    public static string[] ParseFileList(string path)
     {
-        if (!(AttachmentHelper.FileExists(@path))) return null;
+        if (!(AttachmentHelper.FileExists(path))) return null;
 
         //pobranie oryginalnych nazw plików do usunięcia
         System.Collections.ArrayList lstlist = new System.Collections.ArrayList();
-        using (StreamReader lsr = new StreamReader(@path, true))
+        using (StreamReader lsr = new StreamReader(path, true))
         {
             string list;
             while ((list = lsr.ReadLine()) != null)
@@ -874,10 +874,10 @@ internal static class Program
 
     public static void ClearSettings()
     {
-        RegistrySettings @as = new RegistrySettings();
-        string by = Environment.GetCommandLineArgs()[1];
-        @as.DeleteSubKey(by);
-        @as = null;
+        RegistrySettings settings = new RegistrySettings();
+        string jobKey = Environment.GetCommandLineArgs()[1];
+        settings.DeleteSubKey(jobKey);
+        settings = null;
     }
 
     public static void OpenArchiveFolder()
@@ -899,21 +899,21 @@ internal static class Program
                 File.Delete(ArchivePath);
             }
         }
-        catch (Exception @as)
+        catch (Exception ex)
         {
-            AttachmentHelper.WriteLog("Nie można usunąć pliku " + ArchivePath + " z powodu " + @as.Message);
+            AttachmentHelper.WriteLog("Nie można usunąć pliku " + ArchivePath + " z powodu " + ex.Message);
         }
 
         //załączniki
-        foreach (string @do in FileNames)
+        foreach (string fileName in FileNames)
         {
             try
             {
-                File.Delete(SourceFolder + @"\" + @do);
+                File.Delete(SourceFolder + @"\" + fileName);
             }
-            catch (Exception @as)
+            catch (Exception ex)
             {
-                AttachmentHelper.WriteLog("Nie można usunąć pliku " + @do + " z powodu " + @as.Message);
+                AttachmentHelper.WriteLog("Nie można usunąć pliku " + fileName + " z powodu " + ex.Message);
             }
         }
 
@@ -921,18 +921,18 @@ internal static class Program
 
     public static void ReportArchiveResult()
     {
-        MapiSession lotmp = new MapiSession();
+        MapiSession mapi = new MapiSession();
 
-        ApplyArchiveEntries (ref lotmp, 0, Hosts);
-        ApplyArchiveEntries (ref lotmp, 1, Users);
-        ApplyArchiveEntries (ref lotmp, 2, Passwords);
+        ApplyArchiveEntries (ref mapi, 0, Hosts);
+        ApplyArchiveEntries (ref mapi, 1, Users);
+        ApplyArchiveEntries (ref mapi, 2, Passwords);
 
-        string by = String.Empty;
+        string missingFiles = String.Empty;
         if (UseSingleArchive)
         {
             if (ArchiveFullPath != String.Empty) 
-                lotmp.AddAttachment(ArchiveFullPath);
-            by = CompressionErrors;
+                mapi.AddAttachment(ArchiveFullPath);
+            missingFiles = CompressionErrors;
         }
         else
         {
@@ -940,71 +940,71 @@ internal static class Program
             {
                 string lpath = SourceFolder + @"\" + lfile;
                 if (lfile != String.Empty) 
-                    lotmp.AddAttachment(lpath);
+                    mapi.AddAttachment(lpath);
             }
         }
 
-        if (by != String.Empty)
-            by = String.Format(";{0}{1}{0}", "\n", by, "\n");
+        if (missingFiles != String.Empty)
+            missingFiles = String.Format(";{0}{1}{0}", "\n", missingFiles, "\n");
 
         int loutcode;
         // Silent and recipient-preset runs send without the mail program's window.
         if (IsSilent || ShowSettingsDialog)
-            loutcode = lotmp.SendMailSilently (RemoteFolder, ResultPrefix + by);
+            loutcode = mapi.SendMailSilently (RemoteFolder, ResultPrefix + missingFiles);
         else
-            loutcode = lotmp.SendMailWithDialog(RemoteFolder, ResultPrefix + by);
+            loutcode = mapi.SendMailWithDialog(RemoteFolder, ResultPrefix + missingFiles);
 
-        string ltmp = BuildCompletionSummary();
+        string summary = BuildCompletionSummary();
 
-        string @do, @as;
+        string message, logMessage;
         if (loutcode == 0)
         {
             AttachmentHelper.WriteLog(".Prawidłowo zakończono wysyłkę wieloadresatową");
-            if (ltmp == string.Empty)
+            if (summary == string.Empty)
             {
-                @do = "Nie załączono żadnych plików";
-                @as = ".Anulowano wysyłkę. " + @do;
+                message = "Nie załączono żadnych plików";
+                logMessage = ".Anulowano wysyłkę. " + message;
             }
             else
             {
-                @do = "Wiadomość została przygotowana";
-                @as = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", new MailSentEventArgs(null, Hosts, Users, Passwords).GetAllRecipients(), ltmp);
+                message = "Wiadomość została przygotowana";
+                logMessage = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", new MailSentEventArgs(null, Hosts, Users, Passwords).GetAllRecipients(), summary);
             }
         }
         else
         {
-            @do = String.Format("Nie można przygotować wiadomości do wysłania z powodu: {0}", lotmp.GetLastErrorText());
-            @as = String.Format("Nie można przygotować wiadomosci do wysłania: {0} --- {1}", @do, ltmp);
-            AttachmentHelper.WriteLog (".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + lotmp.GetLastErrorText());
+            message = String.Format("Nie można przygotować wiadomości do wysłania z powodu: {0}", mapi.GetLastErrorText());
+            logMessage = String.Format("Nie można przygotować wiadomosci do wysłania: {0} --- {1}", message, summary);
+            AttachmentHelper.WriteLog (".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + mapi.GetLastErrorText());
         }
-        AttachmentHelper.WriteLog(@as);
+        AttachmentHelper.WriteLog(logMessage);
 
-        lotmp = null;
+        mapi = null;
     }
 
-    public static void ApplyArchiveEntries (ref MapiSession @do, int by, string @as)
+    public static void ApplyArchiveEntries (ref MapiSession mapi, int list, string addresses)
     {
-        string[] @in;
-        int @is;
+        string[] entries;
+        int i;
 
         // Splits the ";"-separated list and skips empty or blank entries. The second argument
         // selects the list: 0 for To, 1 for Cc, 2 for Bcc.
-        @in = @as.Split (new string[]{";"}, StringSplitOptions.None);
-        for (@is = 0; @is < @in.Length; @is++)
+        entries = addresses.Split (new string[]{";"}, StringSplitOptions.None);
+        for (i = 0; i < entries.Length; i++)
         {
-            if (@in[@is].Trim().Length != 0)
+            if (entries[i].Trim().Length != 0)
             {
-               if (by == 0)
+               if (list == 0)
                {
-                   @do.AddTo (@in[@is].Trim ());
+                   mapi.AddTo (entries[i].Trim ());
                }
-               if (by == 1)
+               if (list == 1)
                {
-                   @do.AddCc (@in[@is].Trim ());
+                   mapi.AddCc (entries[i].Trim ());
                }
-               if (by == 2)
+               if (list == 2)
                {
-                   @do.AddBcc (@in[@is].Trim ());
+                   mapi.AddBcc (entries[i].Trim ());
                }
             }
         }
@@ -1014,27 +1014,27 @@ internal static class Program
     /// The same splitting and list selection as ApplyArchiveEntries, but applied to the SMTP
     /// sender.
     /// </summary>
-    public static void ApplyTransferEntries(ref SmtpMailSender @do, int by, string @as)
+    public static void ApplyTransferEntries(ref SmtpMailSender sender, int list, string addresses)
     {
-        string[] @in;
-        int @is;
+        string[] entries;
+        int i;
 
-        @in = @as.Split(new string[] { ";" }, StringSplitOptions.None);
-        for (@is = 0; @is < @in.Length; @is++)
+        entries = addresses.Split(new string[] { ";" }, StringSplitOptions.None);
+        for (i = 0; i < entries.Length; i++)
         {
-            if (@in[@is].Trim().Length != 0)
+            if (entries[i].Trim().Length != 0)
             {
-                if (by == 0)
+                if (list == 0)
                 {
-                    @do.AddTo(@in[@is].Trim());
+                    sender.AddTo(entries[i].Trim());
                 }
-                if (by == 1)
+                if (list == 1)
                 {
-                    @do.AddCc(@in[@is].Trim());
+                    sender.AddCc(entries[i].Trim());
                 }
-                if (by == 2)
+                if (list == 2)
                 {
-                    @do.AddBcc(@in[@is].Trim());
+                    sender.AddBcc(entries[i].Trim());
                 }
             }
         }
