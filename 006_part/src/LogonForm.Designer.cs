@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 /// <summary>
-/// The recipients dialog: Server, Username and Password carry the To, Cc and Bcc lists.
+/// The recipients dialog: To, Cc and Bcc carry the three address lists.
 /// </summary>
 public sealed partial class LogonForm
 {
@@ -73,16 +73,16 @@ public sealed partial class LogonForm
 
     private void LogonForm_Load(object sender, EventArgs e)
     {
-        textBox1.Text = Server;
-        textBox2.Text = Username;
-        textBox3.Text = Password;
+        textBox1.Text = To;
+        textBox2.Text = Cc;
+        textBox3.Text = Bcc;
     }
 
     private void cmdOk_Click(object sender, EventArgs e)
     {
-        Server = textBox1.Text;
-        Username = textBox2.Text;
-        Password = textBox3.Text;
+        To = textBox1.Text;
+        Cc = textBox2.Text;
+        Bcc = textBox3.Text;
         DialogResult = DialogResult.OK;
         Close();
     }

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 /// <summary>
-/// This is the form for entering the server and account logon.
+/// This is the form for entering the To, Cc and Bcc recipients.
 /// </summary>
 public sealed partial class LogonForm : System.Windows.Forms.Form
 {
@@ -16,17 +16,17 @@ public sealed partial class LogonForm : System.Windows.Forms.Form
     private Button cmdOk;
     private Button cmdCancel;
     private Label label4;
-    public string Server;
-    public string Username;
-    public string Password;
+    public string To;
+    public string Cc;
+    public string Bcc;
 
     public LogonForm()
     {
         // Fields start empty rather than null so callers can read them even if the dialog is
         // cancelled.
-        Server = string.Empty;
-        Username = string.Empty;
-        Password = string.Empty;
+        To = string.Empty;
+        Cc = string.Empty;
+        Bcc = string.Empty;
         InitializeComponent();
 
         // Defaults to Cancel so closing the window without pressing OK reports Cancel.

@@ -132,13 +132,13 @@ public sealed partial class MainForm
 
     private void MainForm_Load(object sender, EventArgs e)
     {
-        txtTo.Text = Program.Hosts;
-        txtCc.Text = Program.Users;
-        txtBcc.Text = Program.Passwords;
-        txtSubject.Text = Program.RemoteFolder;
-        txtBody.Text = Program.ResultPrefix;
+        txtTo.Text = Program.MailTo;
+        txtCc.Text = Program.MailCc;
+        txtBcc.Text = Program.MailBcc;
+        txtSubject.Text = Program.MailSubject;
+        txtBody.Text = Program.MailBody;
         txtAttachment.Text = string.Join("; ", Program.FileNames);
-        cmbPriority.SelectedIndex = Program.TransferOption;
+        cmbPriority.SelectedIndex = Program.MailPriority;
     }
 
     /// <summary>
@@ -147,15 +147,15 @@ public sealed partial class MainForm
     /// </summary>
     private void toolStripButton1_Click(object sender, EventArgs e)
     {
-        Program.Hosts = txtTo.Text;
-        Program.Users = txtCc.Text;
-        Program.Passwords = txtBcc.Text;
-        Program.RemoteFolder = txtSubject.Text;
-        Program.ResultPrefix = txtBody.Text;
-        Program.TransferOption = cmbPriority.SelectedIndex;
+        Program.MailTo = txtTo.Text;
+        Program.MailCc = txtCc.Text;
+        Program.MailBcc = txtBcc.Text;
+        Program.MailSubject = txtSubject.Text;
+        Program.MailBody = txtBody.Text;
+        Program.MailPriority = cmbPriority.SelectedIndex;
 
         Program.IsBusy = true;
-        if (Program.UploadArchives())
+        if (Program.SendOverSmtp())
             Program.PumpMessagesWhileBusy();
         Close();
     }

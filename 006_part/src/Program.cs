@@ -35,7 +35,7 @@ internal static class Program
     public static bool KeepLocalCopy ;
     public static string TempFolder ;
     public static bool IsSilent ;
-    public static bool ShowSettingsDialog ;
+    public static bool ShowRecipientsDialog ;
     public static bool IsBusy ;
     public static bool WorkSucceeded ;
     public static bool DeleteLocalFiles ;
@@ -55,15 +55,15 @@ internal static class Program
     public static string CompressionErrors ;
 
     //variables for send
-    public static SmtpMailSender Transfer;
-    public static int TransferOption;
+    public static SmtpMailSender MailSender;
+    public static int MailPriority;
 
-    public static string RemoteBase ;
-    public static string Hosts ;
-    public static string Users ;
-    public static string Passwords ;
-    public static string RemoteFolder ;
-    public static string ResultPrefix ;
+    public static string MailFromName ;
+    public static string MailTo ;
+    public static string MailCc ;
+    public static string MailBcc ;
+    public static string MailSubject ;
+    public static string MailBody ;
 
     [STAThread]
     static void Main()
@@ -91,10 +91,10 @@ internal static class Program
                 ArchiveState = ArchiveStatus.send;
                 // Silent or recipient-preset runs cannot ask the user a question, so they only log
                 // and stop when SMTP is not configured.
-                if (IsSilent || ShowSettingsDialog)
+                if (IsSilent || ShowRecipientsDialog)
                 {
                     AttachmentHelper.WriteLog("Outlook is not available, PDEmailSender will send emails using the SMTP server configured in the profile");
-                    if (IsUploadConfigured(true) == false)
+                    if (IsSmtpConfigured(true) == false)
                     {
                         AttachmentHelper.WriteLog("Profile does not include SMTP server settings, działanie PDEmailSender przerwane");
                         ClearSettings();
@@ -113,7 +113,7 @@ internal static class Program
                         DialogResult answer = MessageBox.Show(question, "PD Email Sender", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                         if (answer == DialogResult.Yes)
                         {
-                            if (IsUploadConfigured(true) == true)
+                            if (IsSmtpConfigured(true) == true)
                                 configured = true;
                             else
                             {
@@ -121,7 +121,7 @@ internal static class Program
                                 Application.Run(setupForm);
                                 // Passing false suppresses the missing-server message box, because
                                 // the user has just seen the settings form.
-                                if (IsUploadConfigured(false) == true)
+                                if (IsSmtpConfigured(false) == true)
                                     configured = true;
 
                                 question = "SMTP server is not configured, PDEmailSender cannot continue sending.\nDo you want to display SMTP configuration window?";
@@ -140,21 +140,21 @@ internal static class Program
 
             LoadMessageSettings();
 
-            if (ShowSettingsDialog)
+            if (ShowRecipientsDialog)
             {
                 LogonForm recipientsForm = new LogonForm();
-                recipientsForm.Server  = Hosts;
-                recipientsForm.Username  = Users;
-                recipientsForm.Password = Passwords;
+                recipientsForm.To  = MailTo;
+                recipientsForm.Cc  = MailCc;
+                recipientsForm.Bcc = MailBcc;
 
                 Application.Run(recipientsForm);
                 if (recipientsForm.DialogResult == DialogResult.OK)
                 {
-                    Hosts = recipientsForm.Server ;
-                    Users = recipientsForm.Username ;
-                    Passwords = recipientsForm.Password;
+                    MailTo = recipientsForm.To ;
+                    MailCc = recipientsForm.Cc ;
+                    MailBcc = recipientsForm.Bcc;
 
-                    if (ArchiveState == ArchiveStatus.quick) ReportArchiveResult();
+                    if (ArchiveState == ArchiveStatus.quick) SendThroughMapi();
 
                     if (ArchiveState == ArchiveStatus.send)
                     {
@@ -162,7 +162,7 @@ internal static class Program
                         // Send() completes asynchronously, and OnWorkerCompleted clears IsBusy.
                         // The loop keeps the message pump running until then; it runs only when
                         // the send started, since nothing clears IsBusy otherwise.
-                        if (UploadArchives())
+                        if (SendOverSmtp())
                             PumpMessagesWhileBusy();
                     }
                 }
@@ -172,14 +172,14 @@ internal static class Program
             else
             {
                 if (ArchiveState == ArchiveStatus.quick)
-                    ReportArchiveResult();
+                    SendThroughMapi();
 
                 if (ArchiveState == ArchiveStatus.send)
                 {
                     if (IsSilent)
                     {
                         IsBusy = true;
-                        if (UploadArchives())
+                        if (SendOverSmtp())
                             PumpMessagesWhileBusy();
                     }
                     else
@@ -311,7 +311,7 @@ internal static class Program
         }
 
         IsSilent = (settings.GetValue(RegistrySettings.SettingKey.Silent) == "1" ? true : false);
-        ShowSettingsDialog = (settings.GetValue(RegistrySettings.SettingKey.ShowRecipients) == "1" ? true : false);
+        ShowRecipientsDialog = (settings.GetValue(RegistrySettings.SettingKey.ShowRecipients) == "1" ? true : false);
 
         UseSecureConnection = (settings.GetValue(RegistrySettings.SettingKey.SecureConnection) == "1" ? true : false);
         LocalFolder = settings.GetValue(RegistrySettings.SettingKey.LocalFolder);
@@ -344,34 +344,34 @@ internal static class Program
 
         settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
 
-        if (IsSilent || ShowSettingsDialog)
+        if (IsSilent || ShowRecipientsDialog)
         {
-            RemoteBase = settings.GetValue(RegistrySettings.SettingKey.FromName);
-            Hosts = settings.GetValue(RegistrySettings.SettingKey.To);
-            Users = settings.GetValue(RegistrySettings.SettingKey.Cc);
-            Passwords = settings.GetValue(RegistrySettings.SettingKey.Bcc);
-            RemoteFolder = settings.GetValue(RegistrySettings.SettingKey.Subject);
-            ResultPrefix = settings.GetValue(RegistrySettings.SettingKey.Body);
+            MailFromName = settings.GetValue(RegistrySettings.SettingKey.FromName);
+            MailTo = settings.GetValue(RegistrySettings.SettingKey.To);
+            MailCc = settings.GetValue(RegistrySettings.SettingKey.Cc);
+            MailBcc = settings.GetValue(RegistrySettings.SettingKey.Bcc);
+            MailSubject = settings.GetValue(RegistrySettings.SettingKey.Subject);
+            MailBody = settings.GetValue(RegistrySettings.SettingKey.Body);
         }
         else
         {
             if (ArchiveState == ArchiveStatus.send)
             {
-                RemoteBase = settings.GetValue(RegistrySettings.SettingKey.LastFromName);
-                Hosts = settings.GetValue(RegistrySettings.SettingKey.LastTo);
-                Users = settings.GetValue(RegistrySettings.SettingKey.LastCc);
-                Passwords = settings.GetValue(RegistrySettings.SettingKey.LastBcc);
-                RemoteFolder = settings.GetValue(RegistrySettings.SettingKey.LastSubject);
-                ResultPrefix = settings.GetValue(RegistrySettings.SettingKey.LastBody);
+                MailFromName = settings.GetValue(RegistrySettings.SettingKey.LastFromName);
+                MailTo = settings.GetValue(RegistrySettings.SettingKey.LastTo);
+                MailCc = settings.GetValue(RegistrySettings.SettingKey.LastCc);
+                MailBcc = settings.GetValue(RegistrySettings.SettingKey.LastBcc);
+                MailSubject = settings.GetValue(RegistrySettings.SettingKey.LastSubject);
+                MailBody = settings.GetValue(RegistrySettings.SettingKey.LastBody);
             }
             else
             {
-                RemoteBase = String.Empty;
-                Hosts = String.Empty;
-                Users = String.Empty;
-                Passwords = String.Empty;
-                RemoteFolder = String.Empty;
-                ResultPrefix = String.Empty;
+                MailFromName = String.Empty;
+                MailTo = String.Empty;
+                MailCc = String.Empty;
+                MailBcc = String.Empty;
+                MailSubject = String.Empty;
+                MailBody = String.Empty;
             }
         }
     }
@@ -599,23 +599,23 @@ internal static class Program
         zip = null ;
     }
 
-    public static bool UploadArchives()
+    public static bool SendOverSmtp()
     {
         // Each recipient list must pass the helper check before the message is built. A failure
         // stops the send without showing a message here.
-        if (!AttachmentHelper.IsValidEmailList (Hosts, false, false)) return false;
-        if (!AttachmentHelper.IsValidEmailList (Users, false, false)) return false;
-        if (!AttachmentHelper.IsValidEmailList (Passwords, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (MailTo, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (MailCc, false, false)) return false;
+        if (!AttachmentHelper.IsValidEmailList (MailBcc, false, false)) return false;
 
         // Stops only when all three lists (To, Cc and Bcc) are empty; one non-empty list is enough
         // to continue.
-        if (Hosts.Length == 0 && Users.Length == 0 && Passwords.Length == 0)
+        if (MailTo.Length == 0 && MailCc.Length == 0 && MailBcc.Length == 0)
         {
             MessageBox.Show("Nie można uruchomić wysyłki z powodu braku adresatów." , "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return false;
         }
 
-        if (IsUploadConfigured(true) == false)
+        if (IsSmtpConfigured(true) == false)
         {
             return false;
         }
@@ -623,35 +623,35 @@ internal static class Program
         settings.SubKeyPath = Environment.GetCommandLineArgs()[1];
         settings.SubKeyPath = settings.GetValue(RegistrySettings.SettingKey.ProfileKey) + "\\" + RegistrySettings.ValueNames[1];
 
-        Transfer = new SmtpMailSender();
-        Transfer.AddSentHandler(OnWorkerCompleted);
+        MailSender = new SmtpMailSender();
+        MailSender.AddSentHandler(OnWorkerCompleted);
 
-        Transfer.Host = settings.GetValue(RegistrySettings.SettingKey.SmtpHost);
-        Transfer.Port = Convert.ToInt32(settings.GetValue(RegistrySettings.SettingKey.SmtpPort));
-        Transfer.ReplyTo = settings.GetValue(RegistrySettings.SettingKey.SmtpAddress);
-        Transfer.Username = settings.GetValue(RegistrySettings.SettingKey.SmtpUser);
+        MailSender.Host = settings.GetValue(RegistrySettings.SettingKey.SmtpHost);
+        MailSender.Port = Convert.ToInt32(settings.GetValue(RegistrySettings.SettingKey.SmtpPort));
+        MailSender.ReplyTo = settings.GetValue(RegistrySettings.SettingKey.SmtpAddress);
+        MailSender.Username = settings.GetValue(RegistrySettings.SettingKey.SmtpUser);
 
         string password = settings.GetValue(RegistrySettings.SettingKey.SmtpPassword);
         password = AttachmentHelper.UnprotectPassword (password);
         // The stored SMTP password goes through two helper transformations before it is used.
-        Transfer.Password = AttachmentHelper.DecodePassword(password);
-        Transfer.EnableSsl = (settings.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1" ? true : false);
+        MailSender.Password = AttachmentHelper.DecodePassword(password);
+        MailSender.EnableSsl = (settings.GetValue(RegistrySettings.SettingKey.SmtpSsl) == "1" ? true : false);
 
         // The configured SMTP address is used as both the sender and the reply-to address.
-        Transfer.FromAddress = Transfer.ReplyTo;
-        Transfer.FromName = RemoteBase;
-        Transfer.Priority = TransferOption;
+        MailSender.FromAddress = MailSender.ReplyTo;
+        MailSender.FromName = MailFromName;
+        MailSender.Priority = MailPriority;
 
-        ApplyTransferEntries(ref Transfer, 0, Hosts);
-        ApplyTransferEntries(ref Transfer, 1, Users);
-        ApplyTransferEntries(ref Transfer, 2, Passwords);
+        AddSmtpRecipients(ref MailSender, 0, MailTo);
+        AddSmtpRecipients(ref MailSender, 1, MailCc);
+        AddSmtpRecipients(ref MailSender, 2, MailBcc);
 
         string missingFiles = String.Empty;
         if (UseSingleArchive)
         {
             if (ArchiveFullPath != String.Empty )
             {
-                if (Transfer.AddAttachment(ArchiveFullPath) == false) AttachmentHelper.WriteLog(Transfer.ErrorMessage);
+                if (MailSender.AddAttachment(ArchiveFullPath) == false) AttachmentHelper.WriteLog(MailSender.ErrorMessage);
             }
             missingFiles = CompressionErrors;
         }
@@ -662,10 +662,10 @@ internal static class Program
                 string filePath = SourceFolder + @"\" + fileName;
                 if (fileName != String.Empty)
                 {
-                    if (Transfer.AddAttachment(filePath) == false)
+                    if (MailSender.AddAttachment(filePath) == false)
                     {
                         missingFiles += String.Format("Plik {0} nie istnieje\n", fileName);
-                        AttachmentHelper.WriteLog(Transfer.ErrorMessage);
+                        AttachmentHelper.WriteLog(MailSender.ErrorMessage);
                     }
                 }
 
@@ -675,19 +675,19 @@ internal static class Program
         if (missingFiles != String.Empty)
             missingFiles = String.Format(";{0}{1}{0}", "\n", missingFiles, "\n");
 
-        Transfer.Subject = RemoteFolder;
-        Transfer.Body = ResultPrefix + missingFiles;
+        MailSender.Subject = MailSubject;
+        MailSender.Body = MailBody + missingFiles;
 
         // Only interactive runs remember the recipients and texts, which later interactive send
         // runs load as the "Last" values.
         if (!IsSilent)
         {
-            settings.SetValue(RegistrySettings.SettingKey.LastFromName, RemoteBase);
-            settings.SetValue(RegistrySettings.SettingKey.LastTo, Hosts);
-            settings.SetValue(RegistrySettings.SettingKey.LastCc, Users);
-            settings.SetValue(RegistrySettings.SettingKey.LastBcc, Passwords);
-            settings.SetValue(RegistrySettings.SettingKey.LastSubject, RemoteFolder);
-            settings.SetValue(RegistrySettings.SettingKey.LastBody, ResultPrefix);
+            settings.SetValue(RegistrySettings.SettingKey.LastFromName, MailFromName);
+            settings.SetValue(RegistrySettings.SettingKey.LastTo, MailTo);
+            settings.SetValue(RegistrySettings.SettingKey.LastCc, MailCc);
+            settings.SetValue(RegistrySettings.SettingKey.LastBcc, MailBcc);
+            settings.SetValue(RegistrySettings.SettingKey.LastSubject, MailSubject);
+            settings.SetValue(RegistrySettings.SettingKey.LastBody, MailBody);
         }
 
         settings = null;
@@ -695,12 +695,12 @@ internal static class Program
         #region PDEmailSender
         // A false result here means the send could not start; delivery results arrive in
         // OnWorkerCompleted.
-        if (Transfer.Send() == false)
+        if (MailSender.Send() == false)
         {
-            string message = String.Format("Wysyłanie nie powiodło się: {0}", Transfer.ErrorMessage);
-            string logMessage = String.Format("Nie można wysłać wiadomości z powodu: {0} --- {1}", Transfer.ErrorMessage, BuildCompletionSummary());
+            string message = String.Format("Wysyłanie nie powiodło się: {0}", MailSender.ErrorMessage);
+            string logMessage = String.Format("Nie można wysłać wiadomości z powodu: {0} --- {1}", MailSender.ErrorMessage, BuildCompletionSummary());
             AttachmentHelper.WriteLog(logMessage);
-            AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + Transfer.ErrorMessage);
+            AttachmentHelper.WriteLog(".Anulowano wysyłkę. Wysyłanie nie powiodło się: " + MailSender.ErrorMessage);
 
             if (IsSilent == false) MessageBox.Show(message, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return false;
@@ -713,7 +713,7 @@ internal static class Program
     /// True when the profile names an SMTP host. The parameter only controls whether a missing host
     /// is shown to the user, and silent or recipient-preset runs never show it.
     /// </summary>
-    public static bool IsUploadConfigured(bool showMessage)
+    public static bool IsSmtpConfigured(bool showMessage)
     {
         //sprawdzenie ustawień serwera pocztowego w profilu
 
@@ -725,7 +725,7 @@ internal static class Program
         {
             if (!IsSilent)
             {
-                if (showMessage && !ShowSettingsDialog)
+                if (showMessage && !ShowRecipientsDialog)
                 {
                     MessageBox.Show("W profilu połączeniowym nie jest ustawiony adres serwera pocztowego wykorzystywany do bezpośredniej wysyłki wiadomości.", "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
@@ -793,7 +793,7 @@ internal static class Program
         if (IsSilent == false)
         {
             // With preset recipients, only errors are shown; success is only logged.
-            if ((ShowSettingsDialog == false) || (ShowSettingsDialog == true && e.GetCompletedArgs().Error != null) )
+            if ((ShowRecipientsDialog == false) || (ShowRecipientsDialog == true && e.GetCompletedArgs().Error != null) )
                 MessageBox.Show(message, "PD Email Sender", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
@@ -919,13 +919,13 @@ internal static class Program
 
     }
 
-    public static void ReportArchiveResult()
+    public static void SendThroughMapi()
     {
         MapiSession mapi = new MapiSession();
 
-        ApplyArchiveEntries (ref mapi, 0, Hosts);
-        ApplyArchiveEntries (ref mapi, 1, Users);
-        ApplyArchiveEntries (ref mapi, 2, Passwords);
+        AddMapiRecipients (ref mapi, 0, MailTo);
+        AddMapiRecipients (ref mapi, 1, MailCc);
+        AddMapiRecipients (ref mapi, 2, MailBcc);
 
         string missingFiles = String.Empty;
         if (UseSingleArchive)
@@ -949,10 +949,10 @@ internal static class Program
 
         int loutcode;
         // Silent and recipient-preset runs send without the mail program's window.
-        if (IsSilent || ShowSettingsDialog)
-            loutcode = mapi.SendMailSilently (RemoteFolder, ResultPrefix + missingFiles);
+        if (IsSilent || ShowRecipientsDialog)
+            loutcode = mapi.SendMailSilently (MailSubject, MailBody + missingFiles);
         else
-            loutcode = mapi.SendMailWithDialog(RemoteFolder, ResultPrefix + missingFiles);
+            loutcode = mapi.SendMailWithDialog(MailSubject, MailBody + missingFiles);
 
         string summary = BuildCompletionSummary();
 
@@ -968,7 +968,7 @@ internal static class Program
             else
             {
                 message = "Wiadomość została przygotowana";
-                logMessage = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", new MailSentEventArgs(null, Hosts, Users, Passwords).GetAllRecipients(), summary);
+                logMessage = string.Format("Wiadomość została przygotowana do wysłania do {0} wraz z załącznikami: {1}", new MailSentEventArgs(null, MailTo, MailCc, MailBcc).GetAllRecipients(), summary);
             }
         }
         else
@@ -982,7 +982,7 @@ internal static class Program
         mapi = null;
     }
 
-    public static void ApplyArchiveEntries (ref MapiSession mapi, int list, string addresses)
+    public static void AddMapiRecipients (ref MapiSession mapi, int list, string addresses)
     {
         string[] entries;
         int i;
@@ -1011,10 +1011,10 @@ internal static class Program
     }
 
     /// <summary>
-    /// The same splitting and list selection as ApplyArchiveEntries, but applied to the SMTP
+    /// The same splitting and list selection as AddMapiRecipients, but applied to the SMTP
     /// sender.
     /// </summary>
-    public static void ApplyTransferEntries(ref SmtpMailSender sender, int list, string addresses)
+    public static void AddSmtpRecipients(ref SmtpMailSender sender, int list, string addresses)
     {
         string[] entries;
         int i;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 /// <summary>
-/// The SMTP settings of a profile, the ones UploadArchives and IsUploadConfigured read, under the
+/// The SMTP settings of a profile, the ones SendOverSmtp and IsSmtpConfigured read, under the
 /// profile's send-options key. OK saves them; Cancel leaves them as they were.
 /// </summary>
 public sealed partial class SetupForm : System.Windows.Forms.Form
