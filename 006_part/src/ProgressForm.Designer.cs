@@ -28,6 +28,6 @@ public sealed partial class ProgressForm
 
     private void ProgressForm_Shown(object sender, EventArgs e)
     {
-        objCancelEvent.Set();
+        objShownEvent.Set();
     }
 }

@@ -5,14 +5,15 @@ using SevenZip;
 
 public sealed partial class ProgressForm : System.Windows.Forms.Form
 {
-    private ManualResetEvent objCancelEvent;
+    private ManualResetEvent objShownEvent;
     private System.ComponentModel.IContainer components;
     private ProgressBar progressBar1;
-    public ProgressForm(ManualResetEvent cancelEvent)
+    public ProgressForm(ManualResetEvent shownEvent)
     {
         InitializeComponent();
-        // Shared with the sender; setting it signals a cancel request to whoever waits on it.
-        objCancelEvent = cancelEvent;
+        // Shared with the sender; the form sets it once shown, so whoever closes the form knows
+        // that the window exists.
+        objShownEvent = shownEvent;
     }
     protected override void Dispose(bool disposing)
     {

@@ -132,31 +132,31 @@ internal sealed class SmtpMailSender
         Client = new SmtpClient();
     }
 
-    private CompletedHandler OnProgressChangeEvent;
+    private CompletedHandler OnSentEvent;
     /// <summary>
     /// Lock-free add: retries until no other thread changed the delegate between the read and the
     /// swap.
     /// </summary>
     public void AddSentHandler(CompletedHandler e)
     {
-        CompletedHandler _pc;
-        CompletedHandler _newPC;
+        CompletedHandler _handler;
+        CompletedHandler _newHandler;
         do
         {
-            _pc = OnProgressChangeEvent;
-            _newPC = (CompletedHandler)System.Delegate.Combine(_pc, e);
-        } while (System.Threading.Interlocked.CompareExchange(ref OnProgressChangeEvent, _newPC, _pc) != _pc);
+            _handler = OnSentEvent;
+            _newHandler = (CompletedHandler)System.Delegate.Combine(_handler, e);
+        } while (System.Threading.Interlocked.CompareExchange(ref OnSentEvent, _newHandler, _handler) != _handler);
     }
 
     public void RemoveSentHandler(CompletedHandler e)
     {
-        CompletedHandler _pc;
-        CompletedHandler _newPC;
+        CompletedHandler _handler;
+        CompletedHandler _newHandler;
         do
         {
-            _pc = OnProgressChangeEvent;
-            _newPC = (CompletedHandler)System.Delegate.Remove(_pc, e);
-        } while (System.Threading.Interlocked.CompareExchange(ref OnProgressChangeEvent, _newPC, _pc) != _pc);
+            _handler = OnSentEvent;
+            _newHandler = (CompletedHandler)System.Delegate.Remove(_handler, e);
+        } while (System.Threading.Interlocked.CompareExchange(ref OnSentEvent, _newHandler, _handler) != _handler);
 
     }
 
@@ -324,13 +324,13 @@ internal sealed class SmtpMailSender
         // The local reference shadows the field; the field is what gets its attachments disposed
         // below.
         MailMessage objMsg = (MailMessage)e.UserState;
-        MailSentEventArgs _pc = new MailSentEventArgs(e, objMsg.To.ToString(), objMsg.CC.ToString(), objMsg.Bcc.ToString());
+        MailSentEventArgs _args = new MailSentEventArgs(e, objMsg.To.ToString(), objMsg.CC.ToString(), objMsg.Bcc.ToString());
         objMsg = null;
         // Attachments are disposed only after the recipient strings are captured, freeing the
         // attached files.
         this.objMsg.Attachments.Dispose();
         // Throws if no handler was added with AddSentHandler.
-        OnProgressChangeEvent(this, _pc);
+        OnSentEvent(this, _args);
     }
 }
 #endregion
