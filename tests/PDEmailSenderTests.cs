@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 public class PDEmailSenderTests : IDisposable
 {
-    private static readonly string Exe = ProgramRunner.ProgramPath("006_part", "PDEmailSender.exe");
+    private static readonly string Exe = ProgramRunner.ProgramPath("PDEmailSender", "PDEmailSender.exe");
 
     private readonly string root = @"Software\PrintAutomationTests\" + Guid.NewGuid().ToString("N");
     private readonly string folder = ProgramRunner.NewTempFolder();
