@@ -8,7 +8,7 @@ internal sealed class AddressValidator
     /// <summary>
     /// True when the text is one well-formed e-mail address and nothing else.
     /// </summary>
-    public bool de(string strAddress)
+    public bool IsValid(string strAddress)
     {
         try
         {

@@ -325,15 +325,15 @@ public sealed class PrintMonitorService : ServiceBase
     private static string getOutPutPath(IntPtr hPtr)
     {
 
-        IntPtr orderType = GetOutputDirectory(hPtr);
-        return Marshal.PtrToStringUni(orderType);
+        IntPtr textPointer = GetOutputDirectory(hPtr);
+        return Marshal.PtrToStringUni(textPointer);
     }
 
     private string GetErrorString(int iErrorCode)
     {
 
-        IntPtr orderType = BIAPGetErrorStringW(iErrorCode);
-        return Marshal.PtrToStringUni(orderType);
+        IntPtr textPointer = BIAPGetErrorStringW(iErrorCode);
+        return Marshal.PtrToStringUni(textPointer);
     }
 
     public static bool QueryServiceStatusInfo(IntPtr hService, out PrintMonitorService.SERVICE_STATUS pSvce)
@@ -439,7 +439,7 @@ public sealed class PrintMonitorService : ServiceBase
             }
         }
 
-        RunProfileJob(ResourceLookup.et(-1876018964));
+        ReportStatus(ResourceLookup.et(-1876018964));
         WriteLog(ServiceName + ResourceLookup.et(-1876019047));
         SendNotification(ServiceName + ResourceLookup.et(-1876019047), true);
 
@@ -491,7 +491,7 @@ public sealed class PrintMonitorService : ServiceBase
         // Gives pending log and event writes a moment before the service stops itself.
         Thread.Sleep(3000);
 
-        RunProfileJob(ResourceLookup.et(-1876018964));
+        ReportStatus(ResourceLookup.et(-1876018964));
 
         ShutdownRequested = true;
         WorkerStopped = true;
@@ -517,10 +517,10 @@ public sealed class PrintMonitorService : ServiceBase
 
         // Status updates go out through a short-lived thread that is joined at once, so they run
         // in order with the caller.
-        RunProfileJob(ResourceLookup.et(-1876019064));
-        RunProfileJob(ResourceLookup.et(-1876019065));
-        RunProfileJob(ResourceLookup.et(-1876019022));
-        RunProfileJob(ResourceLookup.et(-1876019031));
+        ReportStatus(ResourceLookup.et(-1876019064));
+        ReportStatus(ResourceLookup.et(-1876019065));
+        ReportStatus(ResourceLookup.et(-1876019022));
+        ReportStatus(ResourceLookup.et(-1876019031));
 
         // true builds the printer pool. A settings reload later passes false.
         if (!LoadConfiguration(true))
@@ -535,7 +535,7 @@ public sealed class PrintMonitorService : ServiceBase
         // entered.
         if (!ShutdownRequested)
         {
-            RunProfileJob(ResourceLookup.et(-1876019031));
+            ReportStatus(ResourceLookup.et(-1876019031));
             WriteLog(ServiceName + ResourceLookup.et(-1876019090));
             setUpdatedCounter(ResourceLookup.et(-1876019175));
             setFailedCounter(ResourceLookup.et(-1876019175));
@@ -642,7 +642,7 @@ public sealed class PrintMonitorService : ServiceBase
                     // opens.
                     if (!ShutdownRequested && cntlstDetectedFiles > 0 && schedule.IsActiveNow())
                     {
-                        RunProfileJob(ResourceLookup.et(-1876019166));
+                        ReportStatus(ResourceLookup.et(-1876019166));
                         setStatus(ResourceLookup.et(-1876017187));
                         WriteLog(ServiceName + ResourceLookup.et(-1876017195));
 
@@ -698,29 +698,26 @@ public sealed class PrintMonitorService : ServiceBase
                                             // jobs do not share state through it.
                                             printerInterop = new PrinterInterop(this);
 
-                                            // These setters are overloads chosen by argument type.
-                                            // The same name can set a path, a flag or a number, so
-                                            // argument order and types must be kept together.
-                                            printerInterop.bo(strBackupPath);
-                                            printerInterop.bp(strErrPath);
-                                            printerInterop.bq(strSuccessPath);
-                                            printerInterop.bs(PrinterNames[0]);
-                                            printerInterop.br(strLogFilePath);
-                                            printerInterop.jk(ListItem.FilePath);
-                                            printerInterop.kd(ListItem.Copies);
-                                            printerInterop.bo(HasDefaultProfile);
-                                            printerInterop.bt(ServiceName);
-                                            printerInterop.bp(bSubDirOptionB);
-                                            printerInterop.bq(bFolderOption);
-                                            printerInterop.bu(strOutputPath);
-                                            printerInterop.br(bSubDirOptionA);
-                                            printerInterop.bo(iPrintOption);
-                                            printerInterop.bs(bPrintOptionA);
-                                            printerInterop.bt(bPrintOptionB);
+                                            printerInterop.SetBackupFolder(strBackupPath);
+                                            printerInterop.SetErrorFolder(strErrPath);
+                                            printerInterop.SetSuccessFolder(strSuccessPath);
+                                            printerInterop.SetPrinter(PrinterNames[0]);
+                                            printerInterop.SetLogFile(strLogFilePath);
+                                            printerInterop.SetFile(ListItem.FilePath);
+                                            printerInterop.SetCopies(ListItem.Copies);
+                                            printerInterop.SetHasDefaultProfile(HasDefaultProfile);
+                                            printerInterop.SetServiceName(ServiceName);
+                                            printerInterop.SetSubDirOptionB(bSubDirOptionB);
+                                            printerInterop.SetFolderOption(bFolderOption);
+                                            printerInterop.SetWatchedFolder(strOutputPath);
+                                            printerInterop.SetSubDirOptionA(bSubDirOptionA);
+                                            printerInterop.SetPrintOption(iPrintOption);
+                                            printerInterop.SetPrintOptionA(bPrintOptionA);
+                                            printerInterop.SetPrintOptionB(bPrintOptionB);
 
                                             // The job runs on its own thread, so up to ThreadCount
                                             // files print at once, one per virtual printer.
-                                            Thread obWorkerThread = new Thread(new ThreadStart(printerInterop.jv));
+                                            Thread obWorkerThread = new Thread(new ThreadStart(printerInterop.Run));
 
                                             // Re-entering the lock already held by this thread is
                                             // allowed for a Monitor, so this nested lock does not
@@ -779,10 +776,10 @@ public sealed class PrintMonitorService : ServiceBase
                         // batch or were left undispatched.
                         int count = NewPendingFiles.Count + BatchPending.Count - ProcessedFiles.Count;
 
-                        RunProfileJob(ResourceLookup.et(-1876017211) + count.ToString());
+                        ReportStatus(ResourceLookup.et(-1876017211) + count.ToString());
 
                         set_ProcessingCounter(count.ToString());
-                        RunProfileJob(ResourceLookup.et(-1876017165));
+                        ReportStatus(ResourceLookup.et(-1876017165));
                         setStatus(ResourceLookup.et(-1876019175));
 
                         // Short pause before the next poll.
@@ -919,10 +916,10 @@ public sealed class PrintMonitorService : ServiceBase
             Thread.Sleep(1000);
             // Passing false keeps the current printer pool and ThreadCount. Only folders,
             // schedule, file types and mail settings are reloaded.
-            Boolean isrefreshRequired = LoadConfiguration(false);
+            Boolean isReloaded = LoadConfiguration(false);
 
 
-            if (!isrefreshRequired)
+            if (!isReloaded)
             {
                 log_To_EventViewer(string.Format(ResourceLookup.et(-1876017320)), EventLogEntryType.Error);
 
@@ -1024,7 +1021,7 @@ public sealed class PrintMonitorService : ServiceBase
                 File.AppendAllText(strLogFilePath, strDate + strMsg + Environment.NewLine);
             }
 
-            RunProfileJob(strDate + strMsg);
+            ReportStatus(strDate + strMsg);
             iLogRetryCount = 0;
         }
         catch (Exception ex2)
@@ -1052,14 +1049,14 @@ public sealed class PrintMonitorService : ServiceBase
         }
     }
 
-    internal void RunProfileJob(string strStatuscodeValue)
+    internal void ReportStatus(string strStatuscodeValue)
     {
         printTask = new PrintTask();
-        printTask.cw(strStatuscodeValue);
-        printTask.cx(ServiceName);
-        Thread mythread = new Thread(new ThreadStart(printTask.kq));
-        mythread.Start();
-        mythread.Join();
+        printTask.SetStatusText(strStatuscodeValue);
+        printTask.SetServiceName(ServiceName);
+        Thread statusThread = new Thread(new ThreadStart(printTask.Run));
+        statusThread.Start();
+        statusThread.Join();
         printTask = null;
     }
 
@@ -2328,7 +2325,7 @@ public sealed class PrintMonitorService : ServiceBase
                     // empty value fails the load.
                     if (retValTo.Length > 4 && retValTo.Length < 127)
                     {
-                        if (addressValidator.de(retValTo.ToString()))
+                        if (addressValidator.IsValid(retValTo.ToString()))
                         {
                             ToAddress = retValTo.ToString();
                         }
@@ -2355,7 +2352,7 @@ public sealed class PrintMonitorService : ServiceBase
                     {
                         if (retValCc.Length > 3)
                         {
-                            if (addressValidator.de(retValCc.ToString()))
+                            if (addressValidator.IsValid(retValCc.ToString()))
                             {
                                 CcAddress = retValCc.ToString();
                             }
@@ -2382,7 +2379,7 @@ public sealed class PrintMonitorService : ServiceBase
                     {
                         if (retValBcc.Length > 3)
                         {
-                            if (addressValidator.de(retValBcc.ToString()))
+                            if (addressValidator.IsValid(retValBcc.ToString()))
                             {
                                 BccAddress = retValBcc.ToString();
                             }
@@ -2507,7 +2504,7 @@ public sealed class PrintMonitorService : ServiceBase
                         GetPrivateProfileString(ResourceLookup.et(-1876027947), ResourceLookup.et(-1876029783), string.Empty, retValFrom, 256, strSettingFilePath);
                         if (retValFrom.Length > 4 && retValFrom.Length < 127)
                         {
-                            if (addressValidator.de(retValFrom.ToString()))
+                            if (addressValidator.IsValid(retValFrom.ToString()))
                             {
                                 FromAddress = retValFrom.ToString();
                             }
@@ -2550,7 +2547,7 @@ public sealed class PrintMonitorService : ServiceBase
                         // plain value is read only when it is absent.
                         if (retValEncryptedPwd.Length > 3)
                         {
-                            SmtpPassword = stateMarker.ca(retValEncryptedPwd.ToString(), true);
+                            SmtpPassword = stateMarker.ConvertPassword(retValEncryptedPwd.ToString(), true);
                         }
                         else
                         {
@@ -3502,7 +3499,7 @@ public sealed class PrintMonitorService : ServiceBase
         // Pending count is new plus batch minus done. For example, 2 new, 5 in the batch and 3
         // processed gives 4.
         int count = iNewCount + iBatchCount - iProcessedCount;
-        RunProfileJob(ResourceLookup.et(-1876017211) + count.ToString());
+        ReportStatus(ResourceLookup.et(-1876017211) + count.ToString());
         set_ProcessingCounter(count.ToString());
     }
 

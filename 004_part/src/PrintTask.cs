@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 
 /// <summary>
-/// One status update of the service, run on its own thread (RunProfileJob): the text becomes the
+/// One status update of the service, run on its own thread (ReportStatus): the text becomes the
 /// service's current status, kept beside its other status values in the registry.
 /// </summary>
 internal sealed class PrintTask
@@ -9,12 +9,12 @@ internal sealed class PrintTask
     private string strStatusText;
     private string strServiceName;
 
-    public void cw(string strText)
+    public void SetStatusText(string strText)
     {
         strStatusText = strText;
     }
 
-    public void cx(string strName)
+    public void SetServiceName(string strName)
     {
         strServiceName = strName;
     }
@@ -22,7 +22,7 @@ internal sealed class PrintTask
     /// <summary>
     /// Thread body. Like setStatus, a missing key or any error is ignored.
     /// </summary>
-    public void kq()
+    public void Run()
     {
         try
         {

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// The print job of one file, made per file by the monitor loop, which hands on the paths and
-/// options through the overloaded setters and runs jv on a thread of its own. The job prints the
+/// options through the setters and runs Run on a thread of its own. The job prints the
 /// file on its printer, keeps a copy in the backup folder, moves the file to the success or the
 /// error folder, and always gives its printer back to the pool.
 /// </summary>
@@ -53,27 +53,27 @@ internal sealed class PrinterInterop
         service = owner;
     }
 
-    public void bo(string strPath) { strBackupPath = strPath; }
-    public void bp(string strPath) { strErrPath = strPath; }
-    public void bq(string strPath) { strSuccessPath = strPath; }
-    public void bs(string strName) { strPrinter = strName; }
-    public void br(string strPath) { strLogFilePath = strPath; }
-    public void jk(string strPath) { strFilePath = strPath; }
-    public void kd(int iCount) { iCopies = iCount; }
-    public void bo(bool bValue) { bHasDefaultProfile = bValue; }
-    public void bt(string strName) { strServiceName = strName; }
-    public void bp(bool bValue) { bSubDirOptionB = bValue; }
-    public void bq(bool bValue) { bFolderOption = bValue; }
-    public void bu(string strPath) { strWatchedPath = strPath; }
-    public void br(bool bValue) { bSubDirOptionA = bValue; }
-    public void bo(int iValue) { iPrintOption = iValue; }
-    public void bs(bool bValue) { bPrintOptionA = bValue; }
-    public void bt(bool bValue) { bPrintOptionB = bValue; }
+    public void SetBackupFolder(string strPath) { strBackupPath = strPath; }
+    public void SetErrorFolder(string strPath) { strErrPath = strPath; }
+    public void SetSuccessFolder(string strPath) { strSuccessPath = strPath; }
+    public void SetPrinter(string strName) { strPrinter = strName; }
+    public void SetLogFile(string strPath) { strLogFilePath = strPath; }
+    public void SetFile(string strPath) { strFilePath = strPath; }
+    public void SetCopies(int iCount) { iCopies = iCount; }
+    public void SetHasDefaultProfile(bool bValue) { bHasDefaultProfile = bValue; }
+    public void SetServiceName(string strName) { strServiceName = strName; }
+    public void SetSubDirOptionB(bool bValue) { bSubDirOptionB = bValue; }
+    public void SetFolderOption(bool bValue) { bFolderOption = bValue; }
+    public void SetWatchedFolder(string strPath) { strWatchedPath = strPath; }
+    public void SetSubDirOptionA(bool bValue) { bSubDirOptionA = bValue; }
+    public void SetPrintOption(int iValue) { iPrintOption = iValue; }
+    public void SetPrintOptionA(bool bValue) { bPrintOptionA = bValue; }
+    public void SetPrintOptionB(bool bValue) { bPrintOptionB = bValue; }
 
     /// <summary>
     /// Thread body of the job.
     /// </summary>
-    public void jv()
+    public void Run()
     {
         try
         {

@@ -12,7 +12,7 @@ internal sealed class StateMarker
     /// With bDecrypt, the INI's text back to the password; otherwise the password to the INI's
     /// text.
     /// </summary>
-    public string ca(string strText, bool bDecrypt)
+    public string ConvertPassword(string strText, bool bDecrypt)
     {
         if (bDecrypt)
         {
