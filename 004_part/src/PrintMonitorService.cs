@@ -340,22 +340,22 @@ public sealed class PrintMonitorService : ServiceBase
     {
         // The buffer is sized from the managed struct. SERVICE_STATUS is seven 32-bit fields, and
         // the sequential layout keeps them in native order.
-        IntPtr SERVICE_STATUS_HANDLE = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PrintMonitorService.SERVICE_STATUS)));
-        bool result = PrintMonitorService.QueryServiceStatus(hService, SERVICE_STATUS_HANDLE);
-        pSvce = (PrintMonitorService.SERVICE_STATUS)Marshal.PtrToStructure(SERVICE_STATUS_HANDLE, typeof(PrintMonitorService.SERVICE_STATUS));
+        IntPtr statusBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PrintMonitorService.SERVICE_STATUS)));
+        bool result = PrintMonitorService.QueryServiceStatus(hService, statusBuffer);
+        pSvce = (PrintMonitorService.SERVICE_STATUS)Marshal.PtrToStructure(statusBuffer, typeof(PrintMonitorService.SERVICE_STATUS));
 
         // The struct is copied out before the free, so pSvce stays valid afterwards.
-        Marshal.FreeHGlobal(SERVICE_STATUS_HANDLE);
+        Marshal.FreeHGlobal(statusBuffer);
         return result;
     }
 
     public static bool SetServiceStatusInfo(IntPtr hService, PrintMonitorService.SERVICE_STATUS pSvce)
     {
-        IntPtr SERVICE_STATUS_HANDLE = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PrintMonitorService.SERVICE_STATUS)));
+        IntPtr statusBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PrintMonitorService.SERVICE_STATUS)));
         // false: the fresh buffer holds no old structure to free first.
-        Marshal.StructureToPtr(pSvce, SERVICE_STATUS_HANDLE, false);
-        bool result = PrintMonitorService.SetServiceStatus(hService, SERVICE_STATUS_HANDLE);
-        Marshal.FreeHGlobal(SERVICE_STATUS_HANDLE);
+        Marshal.StructureToPtr(pSvce, statusBuffer, false);
+        bool result = PrintMonitorService.SetServiceStatus(hService, statusBuffer);
+        Marshal.FreeHGlobal(statusBuffer);
         return result;
     }
 
