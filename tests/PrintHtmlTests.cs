@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -18,7 +19,10 @@ public class PrintHtmlTests
 
         string page = Path.Combine(ProgramRunner.NewTempFolder(), "page.html");
         File.WriteAllText(page, "<html><body>page</body></html>");
-        using (Process process = ProgramRunner.Start(Exe, null, page, "/e\"NoSuchCloseEvent\""))
+        // Without a display: when the exit meets the main thread in Mono's X11 calls, Mono can
+        // stall the process for half a minute or more before it ends it.
+        Dictionary<string, string> noDisplay = new Dictionary<string, string> { { "DISPLAY", "" } };
+        using (Process process = ProgramRunner.Start(Exe, noDisplay, page, "/e\"NoSuchCloseEvent\""))
         {
             System.Threading.Tasks.Task<string> messages = process.StandardOutput.ReadToEndAsync();
             System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
